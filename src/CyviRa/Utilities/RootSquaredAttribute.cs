@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace CyviRa.Utilities
+{
+    public class RootSquaredAttribute:PropertyAttribute
+    {
+        public RootSquaredAttribute()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+
+/// <summary>
+/// Object looking at the forward movement vector when traveling.
+/// </summary>
+public class LookDirection : MonoBehaviour
+{
+    [SerializeField]
+    private float _rotationSpeed = 90;
+
+    private Vector3 _previousPosition;
+
+    private void Start()
+    {
+        _previousPosition = transform.position;
+    }
+
+    private void LateUpdate()
+    {
+        Vector3 forward = transform.position - _previousPosition;
+
+        // The motion is projected onto the plane facing the local right axis and then scaled up,
+        // so tiny moves are not treated as zero.
+        forward = Vector3.ProjectOnPlane(forward, -transform.right) * 1000;
+
+        // The previous position is updated only while the object is still, so the heading comes
+        // from the total move since it last stopped.
+        if (!Mathf.Approximately(forward.sqrMagnitude, 0))
+        {
+            Quaternion rot = Quaternion.LookRotation(forward);
+
+            transform.rotation = rot;
+        }
+        else
+            _previousPosition = transform.position;
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class SetFps60 : MonoBehaviour
+{
+    void Start()
+    {
+        // On most platforms vSync settings take priority over this value.
+        Application.targetFrameRate = 60;
+    }
+
+    void Update()
+    {
+
+    }
+}
