@@ -133,8 +133,8 @@ public class AdsManager : MonoBehaviour, IUnityAdsListener
             }
         }
 
-        // Reached for every placement and result, including skipped and failed ones.
-        ChangeState(state.Success);
+        // Reached for every placement; only a finished view reports Success, skipped and failed ones report Failed.
+        ChangeState(showResult == ShowResult.Finished ? state.Success : state.Failed);
     }
 
     private void ChangeState(state newState)

@@ -1,4 +1,3 @@
-using Opsive.UltimateCharacterController.Demo;
 
 using System.Collections;
 using System.Collections.Generic;

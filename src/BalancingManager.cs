@@ -1,7 +1,6 @@
 using ExitGames.Client.Photon;
 
 using Photon.Pun;
-using Photon.Pun.UtilityScripts;
 using Photon.Realtime;
 
 using System.Collections;

@@ -1,5 +1,3 @@
-using Photon.Pun.UtilityScripts;
-
 using UnityEngine;
 
 /// <summary>

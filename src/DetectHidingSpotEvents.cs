@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using Photon.Pun;
-using CyviRa.Localization;
 
 
 public class DetectHidingSpotEvents : MonoBehaviour, IPunObservable

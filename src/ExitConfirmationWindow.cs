@@ -1,4 +1,3 @@
-using ControlFreak2;
 using UnityEngine;
 
 /// <summary>

@@ -17,6 +17,7 @@ public class GoInvisibleBehavior : AiBehaviorBase
             return;
         }
 
+        ai.NetworkedPlayer.PressInvisibleInput();
         NextBehavior(ai);
     }
 

@@ -7,7 +7,7 @@ public class GradientEvent : MonoBehaviour
 {
     [SerializeField] private Gradient _gradient;
     [SerializeField]
-    private ColorEvent.colorEvent _event;
+    private PlayerSkinEvent.ColorEvent _event;
 
     /// <summary>
     /// Triggers event.

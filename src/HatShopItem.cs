@@ -1,4 +1,3 @@
-using CyviRa.SaveSystem;
 using CyviRa.Settings;
 using TMPro;
 using UnityEngine;

@@ -62,15 +62,15 @@ public class HidingPlace : MonoBehaviour
         {
             if (other.GetComponentInParent<NetworkedPlayer>())
             {
-                // In multiplayer only the host's own player raises events; other players entering
+                // In multiplayer only this client's own player raises events; other players entering
                 // are ignored.
-                if (NetworkManager.Instance.LocalPlayer.Type == NetworkedPlayer.playerType.Host && other.GetComponentInParent<NetworkedPlayer>().Id == NetworkManager.Instance.LocalPlayer.Id)
+                if (other.GetComponentInParent<NetworkedPlayer>().Id == NetworkManager.Instance.LocalPlayer.Id)
                 {
                     OnEnteredTrigger?.Invoke();
                 }
             }
         }
-        else if (LevelManager.Instance.GameMode == LevelManager.gameMode.SinglePlayer)
+        else if (LevelManager.Instance.GameMode == LevelManager.gameMode.Singleplayer)
         {
             if (other.CompareTag("PlayerTrigger"))
             {
@@ -86,14 +86,14 @@ public class HidingPlace : MonoBehaviour
         {
             if (other.GetComponentInParent<NetworkedPlayer>())
             {
-                // Same host-and-own-player rule as on enter, so enter and exit events stay paired.
-                if (NetworkManager.Instance.LocalPlayer.Type == NetworkedPlayer.playerType.Host && other.GetComponentInParent<NetworkedPlayer>().Id == NetworkManager.Instance.LocalPlayer.Id)
+                // Same own-player rule as on enter, so enter and exit events stay paired.
+                if (other.GetComponentInParent<NetworkedPlayer>().Id == NetworkManager.Instance.LocalPlayer.Id)
                 {
                     OnExitedTrigger?.Invoke();
                 }
             }
         }
-        else if (LevelManager.Instance.GameMode == LevelManager.gameMode.SinglePlayer)
+        else if (LevelManager.Instance.GameMode == LevelManager.gameMode.Singleplayer)
         {
             if (other.CompareTag("PlayerTrigger"))
             {
@@ -113,7 +113,7 @@ public class HidingPlace : MonoBehaviour
             isPlayerInFirstPerson = CameraManager.ActiveViewType.FirstPersonPerspective;
         }
 
-        if (LevelManager.Instance.GameMode == LevelManager.gameMode.SinglePlayer)
+        if (LevelManager.Instance.GameMode == LevelManager.gameMode.Singleplayer)
         {
             // The occluder is toggled only in single player; in multiplayer it stays in whatever
             // state it already has.

@@ -258,7 +258,7 @@ public class MultiplayerEndPanel : MonoBehaviour
 
         // When time runs out the configured option either returns to the main menu or accepts the
         // rematch; any other option does nothing more.
-        if(EasySettingsProvider<MainSettings>.Instance.ActionAfterTimeLimit == MainSettings.joinGameOption.Quit)
+        if(EasySettingsProvider<MainSettings>.Instance.ActionAfterTimeLimit == MainSettings.joinGameOption.Leave)
         {
             LevelManager.Instance.MainMenu();
         }

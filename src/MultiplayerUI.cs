@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CyviRa.Tools;
-using Opsive.UltimateCharacterController.Traits;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;

@@ -507,7 +507,7 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
         PhotonNetwork.RaiseEvent((byte)NetworkEvents.StartMatch, null, new RaiseEventOptions { TargetActors = new int[] { }, CachingOption = EventCaching.RemoveFromRoomCache }, SendOptions.SendReliable);
         PhotonNetwork.RaiseEvent((byte)NetworkEvents.ConfirmMatchStart, confirm, new RaiseEventOptions
         {
-            Receivers = ReceiverGroup.Others
+            Receivers = ReceiverGroup.All
         }, SendOptions.SendReliable);
         PhotonNetwork.SendAllOutgoingCommands();
     }
@@ -630,7 +630,7 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
             target.transform.position,
         }, new RaiseEventOptions
         {
-            Receivers = ReceiverGroup.Others
+            Receivers = ReceiverGroup.All
         }, SendOptions.SendReliable);
         PhotonNetwork.SendAllOutgoingCommands();
     }

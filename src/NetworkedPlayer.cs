@@ -1,14 +1,12 @@
+using AmongUs.Utilities;
 using CyviRa.Settings;
 using CyviRa.Tools;
 using CyviRa.Utilities;
-using DG.Tweening;
 using ExitGames.Client.Photon;
-using Opsive.Shared.Game;
 using Opsive.Shared.Input.ControlFreak;
 using Opsive.UltimateCharacterController.Camera;
 using Opsive.UltimateCharacterController.Character;
 using Opsive.UltimateCharacterController.Character.Abilities;
-using Opsive.UltimateCharacterController.StateSystem;
 using Photon.Pun;
 using Photon.Realtime;
 using System;
@@ -16,15 +14,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using UnityEngine;
-using Opsive.UltimateCharacterController.Traits.Damage;
-using Opsive.UltimateCharacterController.Game;
-using Opsive.UltimateCharacterController.Inventory;
 using Opsive.UltimateCharacterController.Traits;
-using Opsive.Shared.Events;
-using Opsive.UltimateCharacterController.General;
-using Opsive.Shared.Inventory;
 using static UnityEngine.EventSystems.EventTrigger;
-using Opsive.UltimateCharacterController.UI;
 using ControlFreak2;
 
 [RequireComponent(typeof(UltimateCharacterLocomotion), typeof(CharacterHealth), typeof(PhotonView))]

@@ -21,7 +21,7 @@ public class PauseMenu : MonoBehaviour
         {
             for (int i = 0; i < _campaingOnlyButtons.Length; i++)
             {
-                _campaingOnlyButtons[i].SetActive(LevelManager.Instance.GameMode == LevelManager.gameMode.Campaing);
+                _campaingOnlyButtons[i].SetActive(LevelManager.Instance.GameMode == LevelManager.gameMode.Singleplayer);
             }
         }
     }

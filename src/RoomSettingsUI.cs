@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CyviRa.Settings;
-using CyviRa.SaveSystem;
 using CyviRa.Utilities;
 using Photon.Pun;
 using TMPro;

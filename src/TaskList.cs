@@ -143,7 +143,7 @@ public class TaskList : MonoBehaviour, IPunObservable
 
         _taskPool = _tasksList.ToArray();
 
-        if (LevelManager.Instance.GameMode == LevelManager.gameMode.Offline)
+        if (LevelManager.Instance.GameMode == LevelManager.gameMode.Singleplayer)
         {
             _tasksSeed = (uint)UnityEngine.Random.Range(0, uint.MaxValue);
             _taskRNG = new PredictableRandomNumberGenerator(_tasksSeed);

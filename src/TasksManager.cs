@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using CyviRa.Utilities;
 using CyviRa.Settings;
-using Opsive.Shared.Events;
 using System.Linq;
 
 public class TasksManager : MonoBehaviour, IPunObservable

@@ -1,12 +1,7 @@
 using UnityEngine;
 
 using Opsive.Shared.Game;
-using Opsive.UltimateCharacterController.Character;
 using Opsive.UltimateCharacterController.Character.Abilities;
-using Opsive.UltimateCharacterController.Events;
-using Opsive.UltimateCharacterController.Game;
-using Opsive.UltimateCharacterController.Objects.CharacterAssist;
-using CyviRa.Localization;
 
 public class Teleport : DetectObjectAbilityBase
 {

@@ -1,0 +1,7 @@
+namespace CyviRa.Tools
+{
+    // Target of a `using static` in MultiplayerUI; nothing of it is used there.
+    public static class DynamicObject
+    {
+    }
+}

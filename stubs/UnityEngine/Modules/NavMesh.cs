@@ -1,0 +1,46 @@
+// Stand-in for UnityEngine.AI's NavMesh (Unity can't be had here): no baked mesh, so every point is on
+// the mesh and every path is the straight line from start to end.
+namespace UnityEngine.AI
+{
+    public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
+
+    public struct NavMeshHit
+    {
+        public Vector3 position { get; set; }
+        public float distance { get; set; }
+        public bool hit { get; set; }
+    }
+
+    public class NavMeshPath
+    {
+        private Vector3[] _corners = new Vector3[0];
+
+        public Vector3[] corners
+        {
+            get => (Vector3[])_corners.Clone();
+            internal set => _corners = value;
+        }
+
+        public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
+
+        public void ClearCorners() => _corners = new Vector3[0];
+    }
+
+    public static class NavMesh
+    {
+        public const int AllAreas = -1;
+
+        public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
+        {
+            hit = new NavMeshHit { position = sourcePosition, distance = 0f, hit = true };
+            return true;
+        }
+
+        public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
+        {
+            path.corners = new[] { sourcePosition, targetPosition };
+            path.status = NavMeshPathStatus.PathComplete;
+            return true;
+        }
+    }
+}
