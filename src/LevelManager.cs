@@ -89,6 +89,12 @@ public class LevelManager : MonoBehaviour
     private void Awake()
     {
         _instance = this;
+        // MainMenu.Play destroys the network manager, so a single-player scene makes its own (a
+        // scene copy would disconnect a network match when it destroys itself as a duplicate).
+        if (!NetworkManager.Instance)
+        {
+            new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        }
         if (_gameMode != gameMode.Lobby)
         {
             _gameMode = PhotonNetwork.InRoom && !PhotonNetwork.OfflineMode ? gameMode.Multiplayer : gameMode.Singleplayer;
@@ -98,6 +104,11 @@ public class LevelManager : MonoBehaviour
 
     private void Start()
     {
+        // The HUD and, when enabled, the debug window come from the settings' prefabs.
+        MainSettings settings = EasySettingsProvider<MainSettings>.Instance;
+        if (_gameMode != gameMode.Lobby && settings.MultiplayerUI) Instantiate(settings.MultiplayerUI);
+        if (settings.ShowDebugWindow && settings.DebugWindowPrefab) Instantiate(settings.DebugWindowPrefab);
+
         NetworkManager.Instance.OnEndGameEvent += OnEndGame;
         NetworkManager.Instance.OnHostFireRematch += OnHostFireRematch;
         if (TaskList.Instance)
@@ -138,8 +149,8 @@ public class LevelManager : MonoBehaviour
 
     private void Update()
     {
-        // Only the master ends a multiplayer match on time; single-player has no time limit.
-        if (_matchStarted && !_gameOver && _gameMode == gameMode.Multiplayer && PhotonNetwork.IsMasterClient && TimeLeft() <= 0)
+        // Only the master ends a match on time.
+        if (_matchStarted && !_gameOver && PhotonNetwork.IsMasterClient && TimeLeft() <= 0)
         {
             SendWinnersEvent(NetworkedPlayer.playerType.Imposter);
         }

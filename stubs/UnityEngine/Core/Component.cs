@@ -77,6 +77,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Engine.FillDefaults(so);
             Engine.SendMessage(so, "Awake");
             Engine.SendMessage(so, "OnEnable");
             return so;

@@ -80,6 +80,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             PlayerPrefs.Drop();
+            Resources.DropLoaded();
             Screen.fullScreen = true;
             Application.targetFrameRate = -1;
             OnReset?.Invoke();

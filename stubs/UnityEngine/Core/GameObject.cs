@@ -54,6 +54,7 @@ namespace UnityEngine
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && GetComponent(t) == null) AddComponent(t);
             var c = (Component)Activator.CreateInstance(type, true);
+            Engine.FillDefaults(c);
             c._gameObject = this;
             _components.Add(c);
             Engine.ComponentAdded(c);

@@ -147,6 +147,23 @@ namespace UnityEngine
             return obj;
         }
 
+        // Unity's serializer never leaves a serialized array, list, string or [Serializable] class field null.
+        internal static void FillDefaults(object target, int depth = 0)
+        {
+            if (depth > 5) return;
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                Type t = f.FieldType;
+                if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t) || t.IsValueType) continue;
+                object v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+                    : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(t)
+                    : t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !(t.Namespace ?? "").StartsWith("System") ? New(t) : null;
+                if (v == null) continue;
+                if (!t.IsArray && !(v is string) && !(v is IList)) FillDefaults(v, depth + 1);
+                f.SetValue(target, v);
+            }
+        }
+
         internal static object New(Type t)
             => t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(t, true)

@@ -23,6 +23,16 @@ namespace UnityEngine
             _registered[name] = asset;
         }
 
+        // On Engine.Reset (a restart): settings assets read from data files are dropped, so they are read anew.
+        internal static void DropLoaded()
+        {
+            foreach (var pair in _loaded.Where(p => p.Value is ScriptableObject).ToArray())
+            {
+                pair.Value._destroyed = true;
+                _loaded.Remove(pair.Key);
+            }
+        }
+
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
@@ -66,6 +76,7 @@ namespace UnityEngine
             asset.name = Path.GetFileName(path);
             _loaded[path] = asset;
             Fill(asset, root);
+            Engine.FillDefaults(asset);
             if (asset is ScriptableObject)
             {
                 Engine.SendMessage(asset, "Awake");
