@@ -20,6 +20,8 @@ public static partial class Scenes
         _registered = true;
 
         BuildPrefabs();
+        PrefabsDebug();
+        RegisterApp();
         Engine.RegisterScene(MainMenu, BuildMainMenu);
         Engine.RegisterScene(Game, () => BuildPlay(new Play { IsLobby = false }));
         Engine.RegisterScene(Lobby, () => BuildPlay(new Play { IsLobby = true }));
@@ -55,11 +57,17 @@ public static partial class Scenes
     {
         PlayCore(play);
         PlayTasks(play);
+        PlayRewards(play);
+        PlayActions(play);
         PlayWorld(play);
+        PlayEnd(play);
         PlayLobby(play);
     }
 
     static partial void BuildPrefabs();
+    static partial void PrefabsBot(GameObject bot);
+    static partial void PrefabsDebug();
+    static partial void RegisterApp();
     static partial void MenuCore(Menu menu);
     static partial void MenuApp(Menu menu);
     static partial void MenuSettings(Menu menu);
@@ -67,7 +75,10 @@ public static partial class Scenes
     static partial void MenuMultiplayer(Menu menu);
     static partial void PlayCore(Play play);
     static partial void PlayTasks(Play play);
+    static partial void PlayRewards(Play play);
+    static partial void PlayActions(Play play);
     static partial void PlayWorld(Play play);
+    static partial void PlayEnd(Play play);
     static partial void PlayLobby(Play play);
 
     #region Builders
