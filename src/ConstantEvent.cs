@@ -14,7 +14,7 @@ public class ConstantEvent : MonoBehaviour {
     /// The timer ticks in the fixed step, so the rate follows physics time.
     /// </summary>
     void FixedUpdate () {
-        if (!_eventRate.Tick()) {
+        if (!_eventRate.Tick(true)) {
             return;
         }
 

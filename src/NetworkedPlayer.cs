@@ -455,7 +455,7 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
         // Impostors are never revived as ghosts.
         if (_type == playerType.Imposter) return;
 
-        gameObject.SetActive(false);
+        gameObject.SetActive(true);
 
         if (_view.IsMine)
         {

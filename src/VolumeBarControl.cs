@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// A settings bar over a Slider: SetValue shows a saved value quietly, and _onValueChanged (wired
-/// to a SettingsMenu toggle) fires only when the slider is moved.
+/// A settings bar over a Slider: _onValueChanged (wired to a SettingsMenu toggle) fires when the
+/// slider is moved and when SetValue restores a saved value, so the setting is applied again.
 /// </summary>
 public class VolumeBarControl : MonoBehaviour
 {
@@ -21,5 +21,6 @@ public class VolumeBarControl : MonoBehaviour
     public void SetValue(float value)
     {
         _slider.SetValueWithoutNotify(value);
+        _onValueChanged.Invoke(value);
     }
 }

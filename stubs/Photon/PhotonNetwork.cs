@@ -43,6 +43,7 @@ namespace Photon.Pun
             _listedInLobby.Clear();
             _views.Clear();
             _networkObjects.Clear();
+            RaisedEvents.Clear();
             PhotonPeer.ClearTypes();
             IsMessageQueueRunning = true;
             SendRate = 30;
@@ -247,13 +248,15 @@ namespace Photon.Pun
         }
 
         /// <summary>Stand-in only: adds (or replaces) a room on the server as another player would have created it.
-        /// Its players aren't simulated: a client that joins it is alone there and its master.</summary>
+        /// Its players (actors 2, 3...) are in the room but not simulated; the first of them is its master client.</summary>
         public static void AddLobbyRoom(string name, int playerCount, int maxPlayers, Hashtable customProperties = null, bool isOpen = true, bool isVisible = true)
         {
             _serverRooms.RemoveAll(r => r.Name == name && r != CurrentRoom);
             var room = new Room(name, new RoomOptions { MaxPlayers = maxPlayers, IsOpen = isOpen, IsVisible = isVisible, CustomRoomProperties = customProperties });
             room.PropertiesListedInLobby = room.CustomProperties.Keys.Select(k => k.ToString()).ToArray();
+            for (int i = 0; i < playerCount; i++) room.Players[i + 2] = new Player(i + 2, false, "player" + (i + 2));
             room.PlayerCount = playerCount;
+            room.MasterClientId = playerCount > 0 ? 2 : 0;
             _serverRooms.Add(room);
             if (!InLobby) return;
             if (room.Listable || _listedInLobby.Contains(name))
@@ -263,6 +266,16 @@ namespace Photon.Pun
                 else _listedInLobby.Remove(name);
                 _client.Callback<ILobbyCallbacks>(t => t.OnRoomListUpdate(new List<RoomInfo> { info }));
             }
+        }
+
+        /// <summary>Stand-in only: another player joins the current room (OnPlayerEnteredRoom on the next frame).</summary>
+        public static Player AddRemotePlayer(int actorNumber)
+        {
+            var player = new Player(actorNumber, false, "remote" + actorNumber);
+            CurrentRoom.Players[actorNumber] = player;
+            CurrentRoom.PlayerCount = CurrentRoom.Players.Count;
+            _client.Callback<IInRoomCallbacks>(t => t.OnPlayerEnteredRoom(player));
+            return player;
         }
 
         /// <summary>Stand-in only: the rooms as the lobby lists them right now (visible, open, not full; lobby properties only).</summary>
@@ -287,10 +300,10 @@ namespace Photon.Pun
 
         private static void EnterRoom(Room room, bool created)
         {
-            room.Players.Clear();
+            // The local player joins the players already there; in an empty room it is the master client.
+            if (room.Players.Count == 0) room.MasterClientId = LocalPlayer.ActorNumber;
             room.Players[LocalPlayer.ActorNumber] = LocalPlayer;
             room.PlayerCount = room.Players.Count;
-            room.MasterClientId = LocalPlayer.ActorNumber;
             _client.CurrentRoom = room;
             if (!_offline) _client.State = ClientState.Joined;
             if (created) _client.Callback<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
@@ -338,6 +351,7 @@ namespace Photon.Pun
             }
             RaiseEventOptions options = raiseEventOptions ?? RaiseEventOptions.Default;
             CountOutgoing(eventContent);
+            RaisedEvents.Add(new EventData { Code = eventCode, CustomData = eventContent, Sender = LocalPlayer.ActorNumber });
             switch (options.CachingOption)
             {
                 case EventCaching.RemoveFromRoomCache:
@@ -364,6 +378,9 @@ namespace Photon.Pun
             _client.Callback<IOnEventCallback>(t => t.OnEvent(data));
         }
 
+        /// <summary>Stand-in only: every event this client raised in a room, oldest first (what other players would get).</summary>
+        public static List<EventData> RaisedEvents { get; } = new List<EventData>();
+
         internal static void CountOutgoing(object content) => _client.LoadBalancingPeer.Count(true, content);
 
         /// <summary>Removes the local player's cached events and buffered RPCs from the room.</summary>
@@ -382,6 +399,10 @@ namespace Photon.Pun
 
         public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
             => NetworkInstantiate(prefabName, position, rotation, data, LocalPlayer.ActorNumber);
+
+        /// <summary>Stand-in only: a networked object arrives as the given (remote) player instantiated it.</summary>
+        public static GameObject InstantiateAs(int ownerActorNumber, string prefabName, Vector3 position, Quaternion rotation, object[] data = null)
+            => NetworkInstantiate(prefabName, position, rotation, data, ownerActorNumber);
 
         public static GameObject InstantiateRoomObject(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
         {
@@ -423,7 +444,7 @@ namespace Photon.Pun
             _networkObjects.RemoveAll(o => o == null);
             _networkObjects.Add(go);
             go.SetActive(true);
-            var info = new PhotonMessageInfo(LocalPlayer, ServerTimestamp, views.FirstOrDefault());
+            var info = new PhotonMessageInfo(CurrentRoom.GetPlayer(owner) ?? LocalPlayer, ServerTimestamp, views.FirstOrDefault());
             foreach (IPunInstantiateMagicCallback callback in go.GetComponents<IPunInstantiateMagicCallback>())
                 callback.OnPhotonInstantiate(info);
             return go;

@@ -65,6 +65,8 @@ namespace UnityEngine
             Debug.Log("Application.Quit");
             foreach (Component c in Engine.FindAll(typeof(MonoBehaviour), false).Cast<Component>()) Engine.SendMessage(c, "OnApplicationQuit");
             quitting?.Invoke();
+            // As Unity, the preferences are written to disk when the application quits.
+            PlayerPrefs.Save();
         }
 
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);

@@ -77,6 +77,7 @@ namespace UnityEngine
             _pendingScenes.Clear();
             _triggerPairs.Clear();
             ResetScenes();
+            SceneManagement.SceneManager.DropHandlers();
             Time.Reset();
             Input.Reset();
             PlayerPrefs.Drop();
@@ -315,19 +316,26 @@ namespace UnityEngine
 
         private static void DestroyTree(GameObject go)
         {
-            foreach (Component c in go._components.ToArray()) DestroyComponent(c);
+            // As in Unity, a component's OnDestroy still finds its siblings: all are marked destroyed afterwards.
+            Component[] components = go._components.ToArray();
+            foreach (Component c in components) DestroyComponent(c, false);
+            foreach (Component c in components) c._destroyed = true;
             foreach (Transform child in go._transform._children.ToArray()) DestroyTree(child.gameObject);
             _live.Remove(go);
             go._destroyed = true;
         }
 
-        private static void DestroyComponent(Component c)
+        private static void DestroyComponent(Component c, bool mark = true)
         {
             if (c._destroyed) return;
             Disable(c);
-            if (c._awoken) SendMessage(c, "OnDestroy");
+            if (c._awoken)
+            {
+                c._awoken = false;
+                SendMessage(c, "OnDestroy");
+            }
             if (c is MonoBehaviour mb) CancelInvoke(mb, null);
-            c._destroyed = true;
+            c._destroyed = mark;
         }
     }
 }

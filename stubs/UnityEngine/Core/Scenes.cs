@@ -38,6 +38,8 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation UnloadSceneAsync(Scene scene) => Engine.UnloadScene(s => s._handle == scene._handle);
 
         internal static void RaiseLoaded(Scene scene, LoadSceneMode mode) => sceneLoaded?.Invoke(scene, mode);
+        // A restarted game starts with no handlers (those of the previous run's objects are gone).
+        internal static void DropHandlers() => sceneLoaded = null;
     }
 }
 

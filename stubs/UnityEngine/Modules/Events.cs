@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.Events (Unity can't be had here): UnityAction and UnityEvent with runtime listeners.
+// Stand-in for UnityEngine.Events (Unity can't be had here): UnityAction and UnityEvent with runtime and persistent
+// listeners; UnityEditor.Events.UnityEventTools lets the host add persistent ones (the editor's part in Unity).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -8,8 +10,54 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
+    // A listener set in the editor: serialized, so Instantiate copies it and re-points a target inside the copy.
     [Serializable]
-    public class UnityEvent
+    public class PersistentCall
+    {
+        [SerializeField] internal Object _target;
+        [SerializeField] internal string _method, _parameter;
+        [SerializeField] internal bool _dynamic;
+        [SerializeField] internal object _argument;
+
+        internal void Invoke(object[] args)
+        {
+            if (!_target) return;
+            Type[] types = _parameter == null ? Type.EmptyTypes : new[] { Type.GetType(_parameter) };
+            MethodInfo m = _target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, types, null);
+            m.Invoke(_target, _parameter == null ? null : _dynamic ? args : new[] { _argument });
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        [SerializeField] private List<PersistentCall> _persistentCalls = new List<PersistentCall>();
+
+        internal void AddPersistent(Delegate call, bool dynamic, object argument)
+        {
+            ParameterInfo[] parameters = call.Method.GetParameters();
+            _persistentCalls.Add(new PersistentCall
+            {
+                _target = call.Target as Object ?? throw new ArgumentException("A persistent listener calls a method of a UnityEngine.Object"),
+                _method = call.Method.Name,
+                _parameter = parameters.Length == 0 ? null : parameters[0].ParameterType.AssemblyQualifiedName,
+                _dynamic = dynamic,
+                _argument = argument
+            });
+        }
+
+        // Persistent listeners are called first, as in Unity.
+        protected void InvokePersistent(params object[] args)
+        {
+            foreach (PersistentCall call in _persistentCalls.ToArray())
+            {
+                call.Invoke(args);
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
     {
         // Runtime listeners are not serialized, so a copied event starts without them (as in Unity).
         private List<UnityAction> _calls;
@@ -22,6 +70,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent();
             if (_calls == null)
             {
                 return;
@@ -35,7 +84,7 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
-    public class UnityEvent<T0>
+    public class UnityEvent<T0> : UnityEventBase
     {
         private List<UnityAction<T0>> _calls;
 
@@ -47,6 +96,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             if (_calls == null)
             {
                 return;
@@ -56,5 +106,20 @@ namespace UnityEngine.Events
                 call(arg0);
             }
         }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    using UnityEngine.Events;
+
+    // Stand-in for the editor's UnityEventTools: the host wires persistent listeners with it (a scene's or prefab's).
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistent(call, false, null);
+
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.AddPersistent(call, true, null);
+
+        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument) => unityEvent.AddPersistent(call, false, argument);
     }
 }
