@@ -8,25 +8,12 @@ using UnityEngine.Events;
 
 public static partial class Scenes
 {
-    // The prefabs that reference the bot behaviour assets (data files in Resources: RoamAround, ChaseCrewmate,
-    // FleeImpostor, GoInvisible, linked to each other by their transitions).
-    private static AiController _botController;
-    private static DebugWindow _debugWindow;
-
+    // The bot behaviours are assets (data files in Resources: RoamAround, ChaseCrewmate, FleeImpostor, GoInvisible,
+    // linked to each other by their transitions).
     static partial void PrefabsBot(GameObject bot)
     {
-        _botController = bot.GetComponent<AiController>() ?? bot.AddComponent<AiController>();
-        _botController.Set("_visionLayer", (LayerMask)1);
-        LinkBehaviours();
-        // A restart (Engine.Reset) reads the behaviour assets anew, so the prefabs point at the new ones.
-        Engine.OnReset += LinkBehaviours;
-    }
-
-    private static void LinkBehaviours()
-    {
-        if (_botController) _botController.Set("_defaultBehavior", Resources.Load<AiBehaviorBase>("RoamAround"));
-        // The bot types a player can pick: those that start without an opponent.
-        if (_debugWindow) _debugWindow.Set("_botBehaviors", new[] { Resources.Load<AiBehaviorBase>("RoamAround"), Resources.Load<AiBehaviorBase>("GoInvisible") });
+        AiController controller = bot.GetComponent<AiController>() ?? bot.AddComponent<AiController>();
+        controller.Set("_visionLayer", (LayerMask)1).Set("_defaultBehavior", Resources.Load<AiBehaviorBase>("RoamAround"));
     }
 
     // The debug window: a toggler button, the window with its close button and three tabs (network stats with a
@@ -37,15 +24,15 @@ public static partial class Scenes
         Engine.CreatePrefab("DebugWindow", go =>
         {
             go.AddComponent<Canvas>();
-            _debugWindow = go.AddComponent<DebugWindow>();
+            DebugWindow debugWindow = go.AddComponent<DebugWindow>();
             RectTransform window = Rect("Window", go.transform);
-            UnityEventTools.AddBoolPersistentListener(Button("Toggler", go.transform).onClick, _debugWindow.ShowDebugWindow, true);
-            UnityEventTools.AddBoolPersistentListener(Button("Close", window).onClick, _debugWindow.ShowDebugWindow, false);
+            UnityEventTools.AddBoolPersistentListener(Button("Toggler", go.transform).onClick, debugWindow.ShowDebugWindow, true);
+            UnityEventTools.AddBoolPersistentListener(Button("Close", window).onClick, debugWindow.ShowDebugWindow, false);
 
             RectTransform stats = Tab("NetworkStats", window), simulator = Tab("NetworkSimulator", window), bots = Tab("BotMode", window);
-            UnityEventTools.AddPersistentListener(Button("ResetStats", stats).onClick, _debugWindow.ResetTrafficStats);
+            UnityEventTools.AddPersistentListener(Button("ResetStats", stats).onClick, debugWindow.ResetTrafficStats);
 
-            _debugWindow.Set("_windowContainer", window)
+            debugWindow.Set("_windowContainer", window)
                 .Set("_windowToggler", go.transform.Find("Toggler").gameObject)
                 .Set("_networkStatsCointainer", stats)
                 .Set("_totalMessageCount", Label("TotalMessages", stats))
@@ -60,14 +47,15 @@ public static partial class Scenes
                 .Set("_simulatorLossPercentage", Slider("Loss", simulator, 0f, 50f))
                 .Set("_botModeContainer", bots)
                 .Set("_botModeType", Add<TMP_Dropdown>("BotType", bots))
+                // The bot types a player can pick: those that start without an opponent.
+                .Set("_botBehaviors", new[] { Resources.Load<AiBehaviorBase>("RoamAround"), Resources.Load<AiBehaviorBase>("GoInvisible") })
                 .Set("_shortcuts", new[]
                 {
-                    Shortcut(KeyCode.F2, e => UnityEventTools.AddBoolPersistentListener(e, _debugWindow.ShowDebugWindow, true)),
+                    Shortcut(KeyCode.F2, e => UnityEventTools.AddBoolPersistentListener(e, debugWindow.ShowDebugWindow, true)),
                     Shortcut(KeyCode.F3, e => UnityEventTools.AddBoolPersistentListener(e, stats.gameObject.SetActive, true)),
                     Shortcut(KeyCode.F4, e => UnityEventTools.AddBoolPersistentListener(e, simulator.gameObject.SetActive, true))
                 });
         });
-        LinkBehaviours();
     }
 
     private static RectTransform Rect(string name, Transform parent) => Obj(name, parent).AddComponent<RectTransform>();

@@ -71,4 +71,29 @@ public class AiTests : GameTest
         Assert.All(Object.FindObjectsOfType<AiController>(), b => Assert.Equal("RoamAround", Behaviour(b)));
         Assert.False(Player.Dead);
     }
+
+    [Fact] // Job 31: the "GoInvisible" bot type
+    public void GoInvisibleBotTurnsThePlayerInvisibleOnlyWhenTheAbilityIsReady()
+    {
+        EasySettingsProvider<MainSettings>.Instance.Set("_showDebugWindow", true);
+        StartMatch();
+        TMP_Dropdown botType = Object.FindObjectOfType<TMP_Dropdown>(true);
+
+        // Still cooling down (30 s from the start): it roams instead.
+        botType.value = 2;
+        Engine.Step();
+        Assert.False(Player.IsInvisible);
+        Assert.Equal("RoamAround", Behaviour(Player.GetComponent<AiController>()));
+
+        botType.value = 0;
+        Engine.Step();
+        Assert.Null(Player.GetComponent<AiController>());
+        Assert.False(Player.AiControlled);
+
+        Player.InvisibleCooldown.Clear();
+        botType.value = 2;
+        Engine.Step();
+        Assert.True(Player.IsInvisible);
+        Assert.Equal("RoamAround", Behaviour(Player.GetComponent<AiController>()));
+    }
 }

@@ -81,7 +81,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             PlayerPrefs.Drop();
-            Resources.DropLoaded();
+            Resources.ReloadAssets();
             Screen.fullScreen = true;
             Application.targetFrameRate = -1;
             OnReset?.Invoke();

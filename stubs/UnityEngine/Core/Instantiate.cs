@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public static partial class Engine
     {
-        private static readonly object Skip = new object();
+        internal static readonly object Skip = new object();
 
         internal static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
         {
@@ -109,7 +109,7 @@ namespace UnityEngine
             }
         }
 
-        private static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
+        internal static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
         {
             if (value == null) return null;
             if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;

@@ -23,13 +23,24 @@ namespace UnityEngine
             _registered[name] = asset;
         }
 
-        // On Engine.Reset (a restart): settings assets read from data files are dropped, so they are read anew.
-        internal static void DropLoaded()
+        // On Engine.Reset (a restart): the assets read from data files are read anew, in place, so whoever holds
+        // one (a prefab, a settings singleton) sees it as a fresh run would.
+        internal static void ReloadAssets()
         {
-            foreach (var pair in _loaded.Where(p => p.Value is ScriptableObject).ToArray())
+            var old = _loaded.Where(p => p.Value is ScriptableObject).ToArray();
+            foreach (var pair in old) _loaded.Remove(pair.Key);
+            var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+            foreach (var pair in old) map[Load(pair.Key, typeof(Object))] = pair.Value;
+            foreach (var pair in map)
             {
-                pair.Value._destroyed = true;
-                _loaded.Remove(pair.Key);
+                for (Type t = pair.Key.GetType(); t != typeof(ScriptableObject); t = t.BaseType)
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                    {
+                        object v = f.GetValue(pair.Key);
+                        if (Engine.IsSerialized(f)) v = Engine.CopyValue(v, map, 0);
+                        if (v != Engine.Skip) f.SetValue(pair.Value, v);
+                    }
+                _loaded[_loaded.First(p => p.Value == pair.Key).Key] = pair.Value;
             }
         }
 
