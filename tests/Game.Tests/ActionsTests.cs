@@ -13,14 +13,6 @@ public class ActionsTests : GameTest
 {
     private NetworkedPlayer _player;
 
-    private static void Click(string name)
-    {
-        GameObject target = GameObject.Find(name);
-        Assert.NotNull(target);
-        Engine.Click(target);
-        Engine.Step();
-    }
-
     /// <summary>
     /// Main menu → online → create a room → lobby: the host sets the room (roles, bots, 1 s kill and sabotage
     /// cooldowns) and starts the match; returns once the local player stands in the play scene.

@@ -9,38 +9,6 @@ using Xunit;
 /// <summary>The lobby (room settings, match start) and the end of a multiplayer match, on the Photon stand-in.</summary>
 public class LobbyTests : GameTest
 {
-    internal static T Find<T>(string name) where T : Component
-        => Object.FindObjectsOfType<T>().First(c => c.name == name);
-
-    internal static void Click(string button)
-    {
-        Engine.Click(Find<Button>(button).gameObject);
-        Engine.Step();
-    }
-
-    internal static string Text(string label) => Find<TextMeshProUGUI>(label).text;
-
-    internal static bool Shown(string name) => GameObject.Find(name) != null;
-
-    internal static bool InScene(string scene) => SceneManager.GetActiveScene().name == scene;
-
-    /// <summary>Through the menu: online, a room made with the given menu settings, then the lobby.</summary>
-    internal static void EnterLobby(params (string slider, float value)[] settings)
-    {
-        SceneManager.LoadScene(Scenes.MainMenu);
-        Engine.Step();
-        Object.FindObjectOfType<MainMenu>().OpenMenu(MainMenu.menuType.Multiplayer);
-        Engine.Step();
-        Click("GoOnline");
-        Assert.True(Engine.RunUntil(() => Shown("OnlineOptions"), 2));
-        Click("CreateRoom");
-        Engine.Step(2);
-        foreach (var s in settings) Find<Slider>(s.slider).value = s.value;
-        Click("Confirm");
-        Assert.True(Engine.RunUntil(() => InScene(Scenes.Lobby), 2));
-        Assert.True(Engine.RunUntil(() => NetworkManager.Instance.LocalPlayer && Find<Button>("StartMatch").interactable, 2));
-    }
-
     [Fact] // Job 18
     public void HostEditsSettings_SavedToTheRoom_WithinTheConstraints()
     {

@@ -12,15 +12,6 @@ using Xunit;
 /// spawning, the ghost, the HUD, minimap and pause menu.</summary>
 public class MatchFlowTests : GameTest
 {
-    private static T Find<T>(string name) where T : Component
-        => Object.FindObjectsOfType<T>(true).First(c => c.name == name);
-
-    private static void Click(string button)
-    {
-        Engine.Click(Find<Button>(button).gameObject);
-        Engine.Step();
-    }
-
     private static NetworkedPlayer Local => NetworkManager.Instance.LocalPlayer;
 
     private static void StartMatch()
@@ -187,8 +178,8 @@ public class MatchFlowTests : GameTest
     [Fact] // Job 32, in a multiplayer match
     public void Hud_ShowsTimeLeftCrewmatesAliveAndTasksLeft_InAMultiplayerMatch()
     {
-        LobbyTests.EnterLobby();
-        LobbyTests.Click("StartMatch");
+        EnterLobby();
+        Click("StartMatch");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.Game && NetworkManager.Instance.LocalPlayer, 8f));
         Engine.Step(3);
         Assert.Matches(@"^\d+:\d\d$", Find<TextMeshProUGUI>("TimeLeft").text);

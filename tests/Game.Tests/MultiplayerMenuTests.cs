@@ -19,19 +19,6 @@ public class MultiplayerMenuTests : GameTest
         Click("MultiplayerButton");
     }
 
-    private static T Find<T>(string name) where T : Component
-        => Object.FindObjectsOfType<T>().First(c => c.name == name);
-
-    private static void Click(string button)
-    {
-        Engine.Click(Find<Button>(button).gameObject);
-        Engine.Step();
-    }
-
-    private static string Text(string label) => Find<TextMeshProUGUI>(label).text;
-
-    private static bool Shown(string name) => GameObject.Find(name) != null;
-
     private static void GoOnline()
     {
         OpenMultiplayerMenu();

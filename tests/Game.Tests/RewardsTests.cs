@@ -10,14 +10,6 @@ public class RewardsTests : GameTest
 {
     private static ShopSettings Shop => EasySettingsProvider<ShopSettings>.Instance;
 
-    private static string Text(string name) => GameObject.Find(name).GetComponent<TextMeshProUGUI>().text;
-
-    private static void Click(string name)
-    {
-        Engine.Click(GameObject.Find(name));
-        Engine.Step();
-    }
-
     /// <summary>Plays level 1 and wins it, as when the crewmates' tasks are all done.</summary>
     private static void WinMatch()
     {

@@ -15,18 +15,12 @@ public class ShopTests : GameTest
     {
         SceneManager.LoadScene(Scenes.MainMenu);
         Engine.Step();
-        Click(GameObject.Find("StoreButton").transform);
+        Click("StoreButton");
     }
 
     private static T Item<T>(int id) where T : ShopItem
     {
         return Object.FindObjectsOfType<T>().Single(i => (int)i.Get("_id") == id);
-    }
-
-    private static void Click(Component target)
-    {
-        Engine.Click(target.gameObject);
-        Engine.Step();
     }
 
     private static Color Preview(string part)
@@ -80,7 +74,7 @@ public class ShopTests : GameTest
         Shop.SavePlayerMoney(150);
         OpenStore();
         Click(Item<HatShopItem>(3));
-        Click(GameObject.Find("Buy").transform);
+        Click("Buy");
 
         Assert.Equal("50", Coins);
         Assert.True(HatShown(3));
@@ -100,7 +94,7 @@ public class ShopTests : GameTest
         Shop.SavePlayerMoney(50);
         OpenStore();
         Click(Item<HatShopItem>(3));
-        Click(GameObject.Find("Buy").transform);
+        Click("Buy");
 
         Assert.True(GameObject.Find("NotEnoughCoins"));
         Assert.Equal(50, Shop.LoadPlayerMoney());
@@ -121,11 +115,11 @@ public class ShopTests : GameTest
     public void WatchedAdPaysCoinsSkippedAdPaysNothing()
     {
         OpenStore();
-        Click(GameObject.Find("FreeCoins").transform);
+        Click("FreeCoins");
         Assert.Equal(0, Shop.LoadPlayerMoney());
 
         Advertisement.NextResult = ShowResult.Finished;
-        Click(GameObject.Find("FreeCoins").transform);
+        Click("FreeCoins");
         Assert.Equal(100, Shop.LoadPlayerMoney());
         Assert.Equal("100", Coins);
     }

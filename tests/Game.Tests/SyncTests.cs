@@ -10,7 +10,7 @@ public class SyncTests : GameTest
     [Fact] // Job 22
     public void RemoteCopy_FollowsTheMovementEvents_SnapsOnEvent12_AndTheOwnerIsKeptAboveTheLevel()
     {
-        LobbyTests.EnterLobby();
+        EnterLobby();
         NetworkedPlayer local = NetworkManager.Instance.LocalPlayer;
         PhotonNetwork.AddRemotePlayer(2);
         var copy = PhotonNetwork.InstantiateAs(2, "Player", Vector3.zero, Quaternion.identity, new object[] { (byte)0, (byte)0, false })

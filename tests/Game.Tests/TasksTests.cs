@@ -229,8 +229,8 @@ public class TasksTests : GameTest
     [Fact] // Jobs 28 to 30 in a network match
     public void NetworkMatch_MasterDealsTheRoomsCount_OpensAndClosesEachTaskForThePlayer_CrewWins()
     {
-        LobbyTests.EnterLobby(("impostorBots", 1)); // the impostor is a bot, the player a crewmate
-        LobbyTests.Click("StartMatch");
+        EnterLobby(("impostorBots", 1)); // the impostor is a bot, the player a crewmate
+        Click("StartMatch");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.Game && NetworkManager.Instance.LocalPlayer, 8f));
         Engine.Step(3);
         StopBots();
