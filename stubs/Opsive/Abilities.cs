@@ -74,14 +74,13 @@ namespace Opsive.UltimateCharacterController.Character.Abilities
         protected void SetSpeedParameter(float value) { }
     }
 
-    // Detects an object whose trigger the character enters (on DetectLayers) and that ValidateObject
+    // Detects an object whose trigger the character enters (on its detect layers) and that ValidateObject
     // accepts; the ability can start only while one is detected.
     [Serializable]
     public abstract class DetectObjectAbilityBase : Ability
     {
         [SerializeField] private LayerMask _detectLayers = ~0;
 
-        public LayerMask DetectLayers { get => _detectLayers; set => _detectLayers = value; }
         public GameObject DetectedObject { get; protected set; }
 
         public override bool CanStartAbility() => DetectedObject != null;

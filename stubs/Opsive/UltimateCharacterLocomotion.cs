@@ -48,7 +48,6 @@ namespace Opsive.UltimateCharacterController.Character
         public bool ManualMove { get; set; }
         public Ability[] Abilities => _abilities;
         public MovementType[] MovementTypes => _movementTypes;
-        public MovementType ActiveMovementType => _activeMovementType ?? _movementTypes[0];
 
         private void Awake()
         {

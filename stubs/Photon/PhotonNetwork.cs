@@ -76,7 +76,6 @@ namespace Photon.Pun
         public static string GameVersion { get; set; }
         /// <summary>While false, queued callbacks, events and ...ViaServer RPCs wait; LoadLevel sets it back once the scene is loaded.</summary>
         public static bool IsMessageQueueRunning { get; set; }
-        public static string NickName { get => LocalPlayer.NickName; set => LocalPlayer.NickName = value; }
         public static string ServerAddress => IsConnected && !_offline ? "localhost" : null;
         public static string CloudRegion => _offline ? null : _client.CloudRegion;
 
@@ -103,7 +102,6 @@ namespace Photon.Pun
         }
 
         public static bool IsConnected => _offline || _client.IsConnected;
-        public static bool IsConnectedAndReady => IsConnected;
         public static bool InRoom => _client.CurrentRoom != null;
         public static bool InLobby => !_offline && _client.InLobby;
         public static Room CurrentRoom => _client.CurrentRoom;
@@ -111,7 +109,6 @@ namespace Photon.Pun
         public static bool IsMasterClient => _offline || (InRoom && CurrentRoom.MasterClientId == LocalPlayer.ActorNumber);
         public static Player MasterClient => InRoom ? CurrentRoom.GetPlayer(CurrentRoom.MasterClientId) : _offline ? LocalPlayer : null;
         public static Player[] PlayerList => InRoom ? CurrentRoom.Players.Values.OrderBy(p => p.ActorNumber).ToArray() : new Player[0];
-        public static Player[] PlayerListOthers => PlayerList.Where(p => !p.IsLocal).ToArray();
 
         public static int GetPing() => _client.LoadBalancingPeer.RoundTripTime;
         public static void AddCallbackTarget(object target) => _client.AddCallbackTarget(target);
@@ -448,16 +445,6 @@ namespace Photon.Pun
             foreach (IPunInstantiateMagicCallback callback in go.GetComponents<IPunInstantiateMagicCallback>())
                 callback.OnPhotonInstantiate(info);
             return go;
-        }
-
-        public static void Destroy(PhotonView targetView) => Destroy(targetView.gameObject);
-
-        public static void Destroy(GameObject targetGo)
-        {
-            if (targetGo == null) return;
-            foreach (PhotonView view in targetGo.GetComponentsInChildren<PhotonView>(true))
-                CurrentRoom?._cache.RemoveAll(e => e.code == RpcEventCode && e.viewId == view.ViewID);
-            UnityEngine.Object.Destroy(targetGo);
         }
 
         internal static int AllocateViewId(int owner)

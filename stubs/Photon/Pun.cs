@@ -48,7 +48,6 @@ namespace Photon.Pun
         }
 
         public double SentServerTime => _timeInt / 1000.0;
-        public double timestamp => SentServerTime;
         public override string ToString() => string.Format("[PhotonMessageInfo: Sender='{0}' Senttime={1}]", Sender, SentServerTime);
     }
 
@@ -79,7 +78,6 @@ namespace Photon.Pun
         /// <summary>0 for scene and room objects, which the master client controls.</summary>
         public int OwnerActorNr => _ownerActorNr;
         public int ControllerActorNr => _ownerActorNr != 0 ? _ownerActorNr : PhotonNetwork.MasterClient?.ActorNumber ?? 0;
-        public Player Owner => _ownerActorNr == 0 ? null : PhotonNetwork.CurrentRoom?.GetPlayer(_ownerActorNr) ?? (_ownerActorNr == PhotonNetwork.LocalPlayer.ActorNumber ? PhotonNetwork.LocalPlayer : null);
         public bool IsMine => ControllerActorNr == PhotonNetwork.LocalPlayer.ActorNumber;
 
         private void Awake()
@@ -176,7 +174,6 @@ namespace Photon.Pun
         public virtual void OnDisconnected(DisconnectCause cause) { }
         public virtual void OnRegionListReceived(RegionHandler regionHandler) { }
         public virtual void OnJoinedLobby() { }
-        public virtual void OnLeftLobby() { }
         public virtual void OnRoomListUpdate(List<RoomInfo> roomList) { }
         public virtual void OnFriendListUpdate(List<FriendInfo> friendList) { }
         public virtual void OnCreatedRoom() { }

@@ -26,12 +26,10 @@ namespace Photon.Realtime
         public ReceiverGroup Receivers;
         public int[] TargetActors;
         public EventCaching CachingOption;
-        public byte InterestGroup;
     }
 
     public class TypedLobby
     {
-        public string Name;
     }
 
     public class RoomOptions
@@ -48,8 +46,6 @@ namespace Photon.Realtime
 
     public class FriendInfo
     {
-        public string UserId { get; internal set; }
-        public bool IsOnline { get; internal set; }
     }
 
     public class Player
@@ -216,7 +212,6 @@ namespace Photon.Realtime
         public Room CurrentRoom { get; internal set; }
         public bool InLobby => State == ClientState.JoinedLobby;
         public bool IsConnected => State != ClientState.PeerCreated && State != ClientState.Disconnected;
-        public bool IsConnectedAndReady => IsConnected;
         internal bool _isPhotonNetworkClient;
 
         public LoadBalancingClient(ConnectionProtocol protocol = ConnectionProtocol.Udp) { }
@@ -329,7 +324,6 @@ namespace Photon.Realtime
     public interface ILobbyCallbacks
     {
         void OnJoinedLobby();
-        void OnLeftLobby();
         void OnRoomListUpdate(List<RoomInfo> roomList);
     }
 

@@ -32,7 +32,6 @@ namespace UnityEngine.Advertisements
         }
 
         public static bool isInitialized { get; private set; }
-        public static bool isSupported => true;
 
         public static void Initialize(string gameId, bool testMode = false) => isInitialized = true;
 
@@ -40,8 +39,6 @@ namespace UnityEngine.Advertisements
         {
             if (!_listeners.Contains(listener)) _listeners.Add(listener);
         }
-
-        public static void RemoveListener(IUnityAdsListener listener) => _listeners.Remove(listener);
 
         public static bool IsReady() => isInitialized;
         public static bool IsReady(string placementId) => isInitialized;

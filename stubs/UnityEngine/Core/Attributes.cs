@@ -25,7 +25,6 @@ namespace UnityEngine
     {
         public readonly float height;
         public SpaceAttribute() => height = 8f;
-        public SpaceAttribute(float height) => this.height = height;
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
@@ -47,7 +46,6 @@ namespace UnityEngine
     {
         public string menuName { get; set; }
         public string fileName { get; set; }
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]

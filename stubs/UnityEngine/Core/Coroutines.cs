@@ -24,50 +24,9 @@ namespace UnityEngine
     {
     }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset()
-        {
-        }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private double _until = -1;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) => waitTime = time;
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (_until < 0) _until = Time.realtimeSinceStartupAsDouble + waitTime;
-                return Time.realtimeSinceStartupAsDouble < _until - 1e-5;
-            }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) => _predicate = predicate;
-        public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) => _predicate = predicate;
-        public override bool keepWaiting => _predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour _owner;
-        internal IEnumerator _root;
-        internal string _method;
         internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal bool _done;
         // What the routine waits for: 0 next frame, 1 fixed step, 2 end of frame, 3 time, 4 another routine/operation.
@@ -80,8 +39,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Finish()
         {
@@ -93,8 +50,8 @@ namespace UnityEngine
     public static partial class Engine
     {
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
-        private static readonly List<(MonoBehaviour owner, string method, double time, float repeat)> _invokes
-            = new List<(MonoBehaviour, string, double, float)>();
+        private static readonly List<(MonoBehaviour owner, string method, double time)> _invokes
+            = new List<(MonoBehaviour, string, double)>();
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -104,16 +61,16 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { _owner = owner, _root = routine, _method = routine.GetType().Name.Split('>')[0].TrimStart('<') };
+            var co = new Coroutine { _owner = owner };
             co._stack.Push(routine);
             _coroutines.Add(co);
             Advance(co);
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> match)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (Coroutine co in _coroutines.Where(c => c._owner == (object)owner && match(c)).ToArray()) Finish(co);
+            foreach (Coroutine co in _coroutines.Where(c => c._owner == (object)owner).ToArray()) Finish(co);
         }
 
         private static void Finish(Coroutine co)
@@ -194,14 +151,11 @@ namespace UnityEngine
             }
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-            => _invokes.Add((owner, method, Time.timeAsDouble + time, repeat));
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time)
+            => _invokes.Add((owner, method, Time.timeAsDouble + time));
 
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-            => _invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-            => _invokes.Any(i => i.owner == (object)owner && (method == null || i.method == method));
+        internal static void CancelInvoke(MonoBehaviour owner)
+            => _invokes.RemoveAll(i => i.owner == (object)owner);
 
         private static void RunInvokes()
         {
@@ -209,7 +163,6 @@ namespace UnityEngine
             {
                 if (!_invokes.Contains(inv) || Time.timeAsDouble < inv.time - 1e-5) continue;
                 _invokes.Remove(inv);
-                if (inv.repeat >= 0) _invokes.Add((inv.owner, inv.method, inv.time + Math.Max(inv.repeat, Time.fixedDeltaTime), inv.repeat));
                 if (!inv.owner._destroyed) SendMessage(inv.owner, inv.method);
             }
         }

@@ -13,11 +13,8 @@ namespace UnityEngine
         public static void Log(object message, Object context) => Log(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogException(Exception exception) => LogError(exception);
         public static void LogException(Exception exception, Object context) => LogError(exception);
 
         // Lines are only drawn in Unity's scene view: nothing to do here.
@@ -124,8 +121,6 @@ namespace UnityEngine
             Data.Floats.Remove(key);
             Data.Strings.Remove(key);
         }
-
-        public static void DeleteAll() => _store = new Store();
 
         public static void Save()
         {

@@ -204,7 +204,7 @@ namespace UnityEngine
 
         private static void Disable(Component c)
         {
-            if (c is MonoBehaviour mb) StopCoroutines(mb, co => true);
+            if (c is MonoBehaviour mb) StopCoroutines(mb);
             if (!c._enableSent) return;
             c._enableSent = false;
             SendMessage(c, "OnDisable");
@@ -290,10 +290,10 @@ namespace UnityEngine
 
         // ---- destroy ----
 
-        internal static void Destroy(Object obj, float t, bool immediate)
+        internal static void Destroy(Object obj, float t)
         {
             if (obj is null || obj._destroyed) return;
-            if (!immediate && (t > 0 || _inFrame)) _pendingDestroy.Add((obj, Time.timeAsDouble + t));
+            if (t > 0 || _inFrame) _pendingDestroy.Add((obj, Time.timeAsDouble + t));
             else DestroyObject(obj);
         }
 
@@ -334,7 +334,7 @@ namespace UnityEngine
                 c._awoken = false;
                 SendMessage(c, "OnDestroy");
             }
-            if (c is MonoBehaviour mb) CancelInvoke(mb, null);
+            if (c is MonoBehaviour mb) CancelInvoke(mb);
             c._destroyed = mark;
         }
     }

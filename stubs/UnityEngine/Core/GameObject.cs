@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -36,7 +35,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get => _tag; set => _tag = value; }
         public bool CompareTag(string tag) => _tag == tag;
-        public Scene scene => Engine.SceneOf(this);
 
         public void SetActive(bool value)
         {
@@ -63,24 +61,13 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => _components.FirstOrDefault(c => !c._destroyed && type.IsInstanceOfType(c));
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed).OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => _components.Where(c => !c._destroyed && type.IsInstanceOfType(c)).ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
             Collect(this, includeInactive, list);
             return list.ToArray();
-        }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
-        {
-            result.Clear();
-            Collect(this, includeInactive, result);
         }
         private static void Collect<T>(GameObject go, bool includeInactive, List<T> list)
         {
@@ -97,17 +84,8 @@ namespace UnityEngine
             }
             return default;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = _transform; t != null; t = t._parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
 
         public static GameObject Find(string name) => Engine.LiveObjects(false).FirstOrDefault(g => g._name == name);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.LiveObjects(false).FirstOrDefault(g => g._tag == tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.LiveObjects(false).Where(g => g._tag == tag).ToArray();
     }
 }

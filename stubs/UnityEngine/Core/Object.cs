@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Object (Unity can't be had here): names, the "destroyed is null" test, Instantiate, Destroy, Find.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -51,8 +50,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
             => (T)Engine.Clone(original, parent, true, position, rotation);
 
-        public static void Destroy(Object obj, float t = 0f) => Engine.Destroy(obj, t, false);
-        public static void DestroyImmediate(Object obj) => Engine.Destroy(obj, 0f, true);
+        public static void Destroy(Object obj, float t = 0f) => Engine.Destroy(obj, t);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -66,7 +64,5 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
             => Engine.FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => Engine.FindAll(type, false).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => Engine.FindAll(type, false).ToArray();
     }
 }

@@ -45,7 +45,6 @@ namespace UnityEngine
         }
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             if (_registered.TryGetValue(path, out Object asset) || _loaded.TryGetValue(path, out asset)) return Match(asset, type);
@@ -56,17 +55,6 @@ namespace UnityEngine
             asset.name = Path.GetFileName(path);
             _loaded[path] = asset;
             return Match(asset, type);
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            string dir = Path.Combine(Folder, path);
-            var names = Directory.Exists(dir)
-                ? Directory.GetFiles(dir, "*.json", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(Folder, f)[..^5].Replace('\\', '/'))
-                : Enumerable.Empty<string>();
-            string prefix = path.Length == 0 ? "" : path.TrimEnd('/') + "/";
-            names = names.Concat(_registered.Keys.Where(k => path.Length == 0 || k == path || k.StartsWith(prefix)));
-            return names.Distinct().Select(n => Load(n, typeof(T))).OfType<T>().ToArray();
         }
 
         private static Object Match(Object asset, Type type)

@@ -14,10 +14,7 @@ namespace UnityEngine.SceneManagement
         internal int _handle;
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public int handle => _handle;
-        public bool isLoaded => Engine.IsLoaded(_handle);
         public bool IsValid() => _handle != 0;
-        public GameObject[] GetRootGameObjects() => Engine.RootsOf(_handle);
         public static bool operator ==(Scene a, Scene b) => a._handle == b._handle;
         public static bool operator !=(Scene a, Scene b) => a._handle != b._handle;
         public override bool Equals(object other) => other is Scene s && s._handle == _handle;
@@ -30,12 +27,8 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() => Engine.ActiveScene;
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Engine.LoadScene(Engine.SceneIndex(sceneName), mode);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Engine.LoadScene(sceneBuildIndex, mode);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Engine.LoadScene(Engine.SceneIndex(sceneName), mode);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Engine.LoadScene(sceneBuildIndex, mode);
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => Engine.UnloadScene(s => s.buildIndex == sceneBuildIndex);
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => Engine.UnloadScene(s => s.name == sceneName);
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => Engine.UnloadScene(s => s._handle == scene._handle);
 
         internal static void RaiseLoaded(Scene scene, LoadSceneMode mode) => sceneLoaded?.Invoke(scene, mode);
         // A restarted game starts with no handlers (those of the previous run's objects are gone).
@@ -80,13 +73,6 @@ namespace UnityEngine
         internal static int SceneIndex(string name) => _sceneRegistry.FindIndex(s => s.name == name);
         internal static Scene ActiveScene => _active;
         private static int CurrentSceneHandle => _building.IsValid() ? _building._handle : _active._handle;
-        internal static bool IsLoaded(int handle) => _loadedScenes.Any(s => s._handle == handle);
-
-        internal static Scene SceneOf(GameObject go)
-        {
-            int h = go._transform.root.gameObject._scene;
-            return _loadedScenes.FirstOrDefault(s => s._handle == h);
-        }
 
         internal static GameObject[] RootsOf(int handle)
             => _live.Where(g => !g._destroyed && g._transform._parent == null && g._scene == handle).ToArray();

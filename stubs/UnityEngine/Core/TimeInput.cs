@@ -14,8 +14,6 @@ namespace UnityEngine
         public static float time => (float)_time;
         public static double timeAsDouble => _time;
         public static float unscaledTime => (float)_unscaled;
-        public static float realtimeSinceStartup => (float)_unscaled;
-        public static double realtimeSinceStartupAsDouble => _unscaled;
         public static float timeSinceLevelLoad => (float)(_time - _levelLoad);
         public static double timeSinceLevelLoadAsDouble => _time - _levelLoad;
         public static int frameCount { get; private set; }

@@ -12,8 +12,6 @@ namespace UnityEngine
         public float inTangent;
         public float outTangent;
 
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
         public Keyframe(float time, float value, float inTangent, float outTangent) =>
             (this.time, this.value, this.inTangent, this.outTangent) = (time, value, inTangent, outTangent);
     }
@@ -32,40 +30,10 @@ namespace UnityEngine
             Array.Sort(this.keys, (p, q) => p.time.CompareTo(q.time));
         }
 
-        public int length => keys.Length;
-
-        public Keyframe this[int index] => keys[index];
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             float tangent = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
-            new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-
-        // Returns the new key's index, or -1 when a key already sits at that time.
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < keys.Length && keys[i].time < key.time)
-            {
-                i++;
-            }
-            if (i < keys.Length && keys[i].time == key.time)
-            {
-                return -1;
-            }
-            Keyframe[] list = new Keyframe[keys.Length + 1];
-            Array.Copy(keys, 0, list, 0, i);
-            list[i] = key;
-            Array.Copy(keys, i, list, i + 1, keys.Length - i);
-            keys = list;
-            return i;
         }
 
         public float Evaluate(float time)

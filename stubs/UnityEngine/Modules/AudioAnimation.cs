@@ -34,13 +34,11 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        [SerializeField] private float _speed = 1f;
         [SerializeField] private AnimatorUpdateMode _updateMode;
         private Dictionary<string, bool> _bools;
         // The state last asked for by Play or CrossFade.
         private string _state;
 
-        public float speed { get => _speed; set => _speed = value; }
         public AnimatorUpdateMode updateMode { get => _updateMode; set => _updateMode = value; }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => _state = stateName;
@@ -48,8 +46,6 @@ namespace UnityEngine
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1) => _state = stateName;
 
         public void SetBool(string name, bool value) => (_bools ??= new Dictionary<string, bool>())[name] = value;
-
-        public bool GetBool(string name) => _bools != null && _bools.TryGetValue(name, out bool value) && value;
     }
 
     public class ParticleSystem : Component
@@ -57,7 +53,6 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
     }
 }
 

@@ -16,15 +16,14 @@ namespace UnityEngine.Events
     {
         [SerializeField] internal Object _target;
         [SerializeField] internal string _method, _parameter;
-        [SerializeField] internal bool _dynamic;
         [SerializeField] internal object _argument;
 
-        internal void Invoke(object[] args)
+        internal void Invoke()
         {
             if (!_target) return;
             Type[] types = _parameter == null ? Type.EmptyTypes : new[] { Type.GetType(_parameter) };
             MethodInfo m = _target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, types, null);
-            m.Invoke(_target, _parameter == null ? null : _dynamic ? args : new[] { _argument });
+            m.Invoke(_target, _parameter == null ? null : new[] { _argument });
         }
     }
 
@@ -33,7 +32,7 @@ namespace UnityEngine.Events
     {
         [SerializeField] private List<PersistentCall> _persistentCalls = new List<PersistentCall>();
 
-        internal void AddPersistent(Delegate call, bool dynamic, object argument)
+        internal void AddPersistent(Delegate call, object argument)
         {
             ParameterInfo[] parameters = call.Method.GetParameters();
             _persistentCalls.Add(new PersistentCall
@@ -41,17 +40,16 @@ namespace UnityEngine.Events
                 _target = call.Target as Object ?? throw new ArgumentException("A persistent listener calls a method of a UnityEngine.Object"),
                 _method = call.Method.Name,
                 _parameter = parameters.Length == 0 ? null : parameters[0].ParameterType.AssemblyQualifiedName,
-                _dynamic = dynamic,
                 _argument = argument
             });
         }
 
         // Persistent listeners are called first, as in Unity.
-        protected void InvokePersistent(params object[] args)
+        protected void InvokePersistent()
         {
             foreach (PersistentCall call in _persistentCalls.ToArray())
             {
-                call.Invoke(args);
+                call.Invoke();
             }
         }
     }
@@ -63,8 +61,6 @@ namespace UnityEngine.Events
         private List<UnityAction> _calls;
 
         public void AddListener(UnityAction call) => (_calls ??= new List<UnityAction>()).Add(call);
-
-        public void RemoveListener(UnityAction call) => _calls?.RemoveAll(c => c == call);
 
         public void RemoveAllListeners() => _calls?.Clear();
 
@@ -90,13 +86,9 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) => (_calls ??= new List<UnityAction<T0>>()).Add(call);
 
-        public void RemoveListener(UnityAction<T0> call) => _calls?.RemoveAll(c => c == call);
-
-        public void RemoveAllListeners() => _calls?.Clear();
-
         public void Invoke(T0 arg0)
         {
-            InvokePersistent(arg0);
+            InvokePersistent();
             if (_calls == null)
             {
                 return;
@@ -116,10 +108,8 @@ namespace UnityEditor.Events
     // Stand-in for the editor's UnityEventTools: the host wires persistent listeners with it (a scene's or prefab's).
     public static class UnityEventTools
     {
-        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistent(call, false, null);
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistent(call, null);
 
-        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.AddPersistent(call, true, null);
-
-        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument) => unityEvent.AddPersistent(call, false, argument);
+        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument) => unityEvent.AddPersistent(call, argument);
     }
 }

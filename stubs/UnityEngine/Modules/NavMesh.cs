@@ -22,8 +22,6 @@ namespace UnityEngine.AI
         }
 
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-
-        public void ClearCorners() => _corners = new Vector3[0];
     }
 
     public static class NavMesh

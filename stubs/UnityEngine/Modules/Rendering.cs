@@ -18,8 +18,6 @@ namespace UnityEngine
         [SerializeField] private bool _orthographic;
         [SerializeField] private float _orthographicSize = 5f;
         [SerializeField] private float _nearClipPlane = 0.3f;
-        [SerializeField] private float _farClipPlane = 1000f;
-        [SerializeField] private float _depth;
         [SerializeField] private int _cullingMask = -1;
         [SerializeField] private RenderTexture _targetTexture;
 
@@ -39,12 +37,8 @@ namespace UnityEngine
             }
         }
 
-        public float fieldOfView { get => _fieldOfView; set => _fieldOfView = value; }
         public bool orthographic { get => _orthographic; set => _orthographic = value; }
         public float orthographicSize { get => _orthographicSize; set => _orthographicSize = value; }
-        public float nearClipPlane { get => _nearClipPlane; set => _nearClipPlane = value; }
-        public float farClipPlane { get => _farClipPlane; set => _farClipPlane = value; }
-        public float depth { get => _depth; set => _depth = value; }
         public int cullingMask { get => _cullingMask; set => _cullingMask = value; }
         public RenderTexture targetTexture { get => _targetTexture; set => _targetTexture = value; }
         public bool forceIntoRenderTexture { get; set; }
@@ -64,11 +58,6 @@ namespace UnityEngine
             Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, _nearClipPlane));
             Vector3 direction = _orthographic ? transform.forward : (near - transform.position).normalized;
             return new Ray(near, direction);
-        }
-
-        public Ray ViewportPointToRay(Vector3 position)
-        {
-            return ScreenPointToRay(new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z));
         }
 
         // position.z is the distance in front of the camera.
@@ -188,7 +177,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private Dictionary<string, Color> _colors = new Dictionary<string, Color>();
-        private Dictionary<string, float> _floats = new Dictionary<string, float>();
         private Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
 
         public Material()
@@ -199,7 +187,6 @@ namespace UnityEngine
         {
             name = source.name;
             _colors = new Dictionary<string, Color>(source._colors);
-            _floats = new Dictionary<string, float>(source._floats);
             _textures = new Dictionary<string, Texture>(source._textures);
         }
 
@@ -209,8 +196,6 @@ namespace UnityEngine
         // A colour never set reads white (the usual tint of a material).
         public Color GetColor(string name) => _colors.TryGetValue(name, out Color c) ? c : Color.white;
         public void SetColor(string name, Color value) => _colors[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out float f) ? f : 0f;
-        public void SetFloat(string name, float value) => _floats[name] = value;
         public Texture GetTexture(string name) => _textures.TryGetValue(name, out Texture t) ? t : null;
         public void SetTexture(string name, Texture value) => _textures[name] = value;
     }
@@ -220,19 +205,6 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-    }
-
-    public class Texture2D : Texture
-    {
-        public Texture2D()
-        {
-        }
-
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
     }
 
     public class RenderTexture : Texture
@@ -254,10 +226,6 @@ namespace UnityEngine
     }
 
     public class Sprite : Object
-    {
-    }
-
-    public class Mesh : Object
     {
     }
 
@@ -297,16 +265,9 @@ namespace UnityEngine
         }
     }
 
-    // Network ping: no network here; it reports done at once with a time of 0 ms.
+    // Network ping: no network here; its time is 0 ms.
     public sealed class Ping
     {
-        public Ping(string address)
-        {
-            ip = address;
-        }
-
-        public string ip { get; }
-        public bool isDone => true;
         public int time => 0;
     }
 }

@@ -51,10 +51,8 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] private Color _color = Color.white;
-        [SerializeField] private bool _raycastTarget = true;
 
         public virtual Color color { get => _color; set => _color = value; }
-        public virtual bool raycastTarget { get => _raycastTarget; set => _raycastTarget = value; }
 
         public CanvasRenderer canvasRenderer
         {
@@ -144,7 +142,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public Transition transition { get => _transition; set => _transition = value; }
         public ColorBlock colors { get => _colors; set => _colors = value; }
         public Graphic targetGraphic { get => _targetGraphic; set => _targetGraphic = value; }
 
