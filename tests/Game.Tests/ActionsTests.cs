@@ -19,14 +19,7 @@ public class ActionsTests : GameTest
     /// </summary>
     private void StartOnlineMatch(bool impostor, byte crewmateBots = 0, byte abilityCooldown = 1)
     {
-        SceneManager.LoadScene(Scenes.MainMenu);
-        Engine.Step();
-        Click("MultiplayerButton");
-        Click("GoOnline");
-        Assert.True(Engine.RunUntil(() => GameObject.Find("CreateRoom"), 5f));
-        Click("CreateRoom");
-        Click("Confirm");
-        Assert.True(Engine.RunUntil(() => LevelManager.Instance && LevelManager.Instance.Player, 5f));
+        EnterLobby();
         Engine.Step(2);
 
         RoomSettings room = NetworkManager.Instance.RoomSettings;
