@@ -217,6 +217,7 @@ public class LevelManager : MonoBehaviour
         if (_gameMode != gameMode.Lobby)
         {
             _endGame.ShowCursor(false);
+            MusicManager.Instance.MusicMode(MusicManager.musicMode.Idle);
         }
 
         OnPlayerSpawned?.Invoke(player);
@@ -464,6 +465,7 @@ public class LevelManager : MonoBehaviour
         {
             PhotonNetwork.LeaveRoom();
         }
+        MusicManager.Instance.MusicMode(MusicManager.musicMode.Menu);
         SceneManager.LoadScene(EasySettingsProvider<MainSettings>.Instance.MainMenuScene);
     }
 

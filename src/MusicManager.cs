@@ -64,7 +64,7 @@ public class MusicManager : MonoBehaviour
 
     private void ToggleAudioMixerGroup(string groupName, float value)
     {
-        audioMixer.SetFloat(groupName, value > 0 ? Mathf.Log(value) * 20f : -80);
+        audioMixer.SetFloat(groupName, value > 0 ? Mathf.Log10(value) * 20f : -80);
         PlayerPrefs.SetFloat(groupName, value);
     }
 

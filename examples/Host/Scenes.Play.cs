@@ -1,5 +1,5 @@
 // Host: the core of the play and lobby scenes: LevelManager with its spawn points, patrol points and end panels,
-// the floor, input, camera, update manager, minimap and pause menu.
+// the floor, input, music, camera, update manager, minimap and pause menu.
 using CyviRa.Tools;
 using Opsive.UltimateCharacterController.Camera;
 using UnityEngine;
@@ -35,6 +35,7 @@ public static partial class Scenes
         if (play.IsLobby) play.LevelManager.Set("_gameMode", LevelManager.gameMode.Lobby);
 
         Add<InputManager>("InputManager");
+        Music(null);
         Add<UpdateManager>("UpdateManager");
         var camera = Add<Camera>("Main Camera");
         camera.tag = "MainCamera";

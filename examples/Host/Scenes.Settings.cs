@@ -1,7 +1,8 @@
-// Host: the menu's settings. The music manager (kept across scenes) with the mixer its volumes go to, the quality
+// Host: the menu's settings. The music manager (kept across scenes) playing the menu music, the quality
 // settings manager (kept across scenes) with its resolution and frame-rate choices, the menu camera they apply
 // to, and the settings panel (the menu's pause panel): music, effects and look-sensitivity bars and the
 // resolution and fps dropdowns.
+using CyviRa.Settings;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -14,9 +15,7 @@ public static partial class Scenes
         var camera = Add<Camera>("Main Camera");
         camera.tag = "MainCamera";
 
-        var music = Add<MusicManager>("Music Manager");
-        music.gameObject.AddComponent<AudioSource>();
-        music.Set("_persistent", true).Set("audioMixer", new AudioMixer { name = "Mixer" });
+        Music(EasySettingsProvider<SoundSettings>.Instance.MenuMusic);
 
         var quality = Add<GameSettingsManager>("GameSettingsManager");
         quality.ResolutionSettingsList = new[] { Resolution("Low", 0.5f), Resolution("Medium", 0.75f), Resolution("High", 1f) };
@@ -33,6 +32,15 @@ public static partial class Scenes
             .Set("LookSensitivity", VolumeBar("LookSensitivity", panel, settings.ToggleSensitivity))
             .Set("_resolution", Add<TMP_Dropdown>("ResolutionDropdown", panel))
             .Set("_fps", Add<TMP_Dropdown>("FpsDropdown", panel));
+    }
+
+    // The music manager (kept across scenes) with the mixer its volumes go to and its source, which plays the clip
+    // given on awake. The play scene holds one too, for when it is started on its own; a second one removes itself.
+    private static void Music(AudioClip clip)
+    {
+        var music = Add<MusicManager>("Music Manager");
+        music.gameObject.AddComponent<AudioSource>().Set("_clip", clip).Set("_playOnAwake", clip != null);
+        music.Set("_persistent", true).Set("audioMixer", new AudioMixer { name = "Mixer" });
     }
 
     private static VolumeBarControl VolumeBar(string name, Transform parent, UnityAction<float> onChange)

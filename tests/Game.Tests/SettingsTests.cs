@@ -36,28 +36,37 @@ public class SettingsTests : GameTest
     }
 
     [Fact] // Job 4
-    public void VolumesGoToTheMixerAndAreRestoredMusicFollowsTheMode()
+    public void VolumesGoToTheMixerInDecibelsAndAreRestored_MusicFollowsTheMenuAndTheMatch()
     {
         OpenSettings();
+        var audio = Object.FindObjectOfType<MusicManager>().GetComponent<AudioSource>();
+        Assert.Equal("MenuMusic", audio.clip.name);
+        Assert.True(audio.isPlaying);
         Assert.Equal(0f, Mixer("MusicVolume"));
         Assert.Equal(1f, Bar("MusicVolume").value);
 
         Bar("MusicVolume").value = 0.5f;
-        Bar("SFXVolume").value = 0f;
-        float music = Mixer("MusicVolume");
-        Assert.InRange(music, -79f, -1f);
-        Assert.Equal(-80f, Mixer("SFXVolume"));
+        Bar("SFXVolume").value = 0.25f;
+        Assert.Equal(-6.02f, Mixer("MusicVolume"), 2);
+        Assert.Equal(-12.04f, Mixer("SFXVolume"), 2);
 
         QuitAndRestart();
-        Assert.Equal(music, Mixer("MusicVolume"));
-        Assert.Equal(-80f, Mixer("SFXVolume"));
+        Assert.Equal(-6.02f, Mixer("MusicVolume"), 2);
+        Assert.Equal(-12.04f, Mixer("SFXVolume"), 2);
         Assert.Equal(0.5f, Bar("MusicVolume").value);
-        Assert.Equal(0f, Bar("SFXVolume").value);
+        Assert.Equal(0.25f, Bar("SFXVolume").value);
 
-        // Music per mode.
-        MusicManager.Instance.MusicMode(MusicManager.musicMode.Danger);
-        var audio = Object.FindObjectOfType<MusicManager>().GetComponent<AudioSource>();
-        Assert.Equal("DangerMusic", audio.clip.name);
+        // A match plays the idle music, and the menu's comes back with the menu.
+        Engine.Click(GameObject.Find("BackButton"));
+        Engine.Step();
+        Click("PlayButton");
+        Assert.True(Engine.RunUntil(() => LevelManager.Instance && LevelManager.Instance.Player, 2f));
+        audio = Object.FindObjectOfType<MusicManager>().GetComponent<AudioSource>();
+        Assert.Equal("IdleMusic", audio.clip.name);
+        Click("PauseButton");
+        Click("MainMenuButton");
+        Engine.Step();
+        Assert.Equal("MenuMusic", Object.FindObjectOfType<MusicManager>().GetComponent<AudioSource>().clip.name);
         Assert.True(audio.isPlaying);
     }
 

@@ -14,6 +14,7 @@ namespace UnityEngine
     {
         [SerializeField] private AudioClip _clip;
         [SerializeField] private float _pitch = 1f;
+        [SerializeField] private bool _playOnAwake;
 
         public AudioClip clip { get => _clip; set => _clip = value; }
         public float pitch { get => _pitch; set => _pitch = value; }
@@ -22,6 +23,11 @@ namespace UnityEngine
 
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
+
+        private void Awake()
+        {
+            if (_playOnAwake && _clip) Play();
+        }
     }
 
     public class AudioListener : Behaviour
