@@ -1,3 +1,4 @@
+using ControlFreak2;
 using UnityEngine;
 
 /// <summary>

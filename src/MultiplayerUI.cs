@@ -2,13 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CyviRa.Tools;
+using Opsive.UltimateCharacterController.Traits;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using static CyviRa.Tools.DynamicComponents;
-using static CyviRa.Tools.DynamicObject;
 using static NetworkManager;
 using static NetworkedPlayer;
 

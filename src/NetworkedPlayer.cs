@@ -3,6 +3,7 @@ using CyviRa.Settings;
 using CyviRa.Tools;
 using CyviRa.Utilities;
 using ExitGames.Client.Photon;
+using Opsive.Shared.Game;
 using Opsive.Shared.Input.ControlFreak;
 using Opsive.UltimateCharacterController.Camera;
 using Opsive.UltimateCharacterController.Character;

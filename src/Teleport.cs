@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using Opsive.Shared.Game;
+using Opsive.UltimateCharacterController.Character;
 using Opsive.UltimateCharacterController.Character.Abilities;
 
 public class Teleport : DetectObjectAbilityBase

@@ -15,7 +15,6 @@ namespace Opsive.UltimateCharacterController.Character.Abilities
         [SerializeField] private KeyCode _inputKey = KeyCode.None;
 
         [NonSerialized] protected UltimateCharacterLocomotion m_CharacterLocomotion;
-        [NonSerialized] protected Transform m_Transform;
         [NonSerialized] protected GameObject m_GameObject;
         [NonSerialized] private bool _active;
 
@@ -26,7 +25,6 @@ namespace Opsive.UltimateCharacterController.Character.Abilities
         internal void Initialize(UltimateCharacterLocomotion locomotion)
         {
             m_CharacterLocomotion = locomotion;
-            m_Transform = locomotion.transform;
             m_GameObject = locomotion.gameObject;
             Awake();
         }

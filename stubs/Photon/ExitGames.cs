@@ -51,7 +51,6 @@ namespace ExitGames.Client.Photon
         public int TotalIncomingMessageCount { get; internal set; }
         public int TotalMessageCount => TotalOutgoingMessageCount + TotalIncomingMessageCount;
         public int TotalOutgoingByteCount { get; internal set; }
-        public int TotalIncomingByteCount { get; internal set; }
         public int LongestDeltaBetweenSending { get; internal set; }
         public int LongestDeltaBetweenDispatching { get; internal set; }
         public int LongestEventCallback { get; internal set; }
@@ -140,7 +139,6 @@ namespace ExitGames.Client.Photon
             else
             {
                 TrafficStatsGameLevel.TotalIncomingMessageCount++;
-                TrafficStatsGameLevel.TotalIncomingByteCount += bytes;
             }
         }
 

@@ -142,7 +142,7 @@ namespace Photon.Pun
 
         // ---------- lobby and matchmaking ----------
 
-        /// <summary>OnJoinedLobby, then OnRoomListUpdate with every room the lobby lists (visible, open, not full).</summary>
+        /// <summary>OnRoomListUpdate with every room the lobby lists (visible, open, not full).</summary>
         public static bool JoinLobby()
         {
             if (_offline || (_client.State != ClientState.ConnectedToMasterServer && _client.State != ClientState.JoinedLobby))
@@ -158,7 +158,6 @@ namespace Photon.Pun
                 list.Add(room.Listing(false));
                 _listedInLobby.Add(room.Name);
             }
-            _client.Callback<ILobbyCallbacks>(t => t.OnJoinedLobby());
             _client.Callback<ILobbyCallbacks>(t => t.OnRoomListUpdate(list));
             return true;
         }
@@ -251,7 +250,7 @@ namespace Photon.Pun
             _serverRooms.RemoveAll(r => r.Name == name && r != CurrentRoom);
             var room = new Room(name, new RoomOptions { MaxPlayers = maxPlayers, IsOpen = isOpen, IsVisible = isVisible, CustomRoomProperties = customProperties });
             room.PropertiesListedInLobby = room.CustomProperties.Keys.Select(k => k.ToString()).ToArray();
-            for (int i = 0; i < playerCount; i++) room.Players[i + 2] = new Player(i + 2, false, "player" + (i + 2));
+            for (int i = 0; i < playerCount; i++) room.Players[i + 2] = new Player(i + 2, false);
             room.PlayerCount = playerCount;
             room.MasterClientId = playerCount > 0 ? 2 : 0;
             _serverRooms.Add(room);
@@ -268,7 +267,7 @@ namespace Photon.Pun
         /// <summary>Stand-in only: another player joins the current room (OnPlayerEnteredRoom on the next frame).</summary>
         public static Player AddRemotePlayer(int actorNumber)
         {
-            var player = new Player(actorNumber, false, "remote" + actorNumber);
+            var player = new Player(actorNumber, false);
             CurrentRoom.Players[actorNumber] = player;
             CurrentRoom.PlayerCount = CurrentRoom.Players.Count;
             _client.Callback<IInRoomCallbacks>(t => t.OnPlayerEnteredRoom(player));

@@ -169,11 +169,9 @@ namespace Photon.Pun
         public virtual void OnEnable() => PhotonNetwork.AddCallbackTarget(this);
         public virtual void OnDisable() => PhotonNetwork.RemoveCallbackTarget(this);
 
-        public virtual void OnConnected() { }
         public virtual void OnConnectedToMaster() { }
         public virtual void OnDisconnected(DisconnectCause cause) { }
         public virtual void OnRegionListReceived(RegionHandler regionHandler) { }
-        public virtual void OnJoinedLobby() { }
         public virtual void OnRoomListUpdate(List<RoomInfo> roomList) { }
         public virtual void OnFriendListUpdate(List<FriendInfo> friendList) { }
         public virtual void OnCreatedRoom() { }
@@ -185,7 +183,6 @@ namespace Photon.Pun
         public virtual void OnPlayerEnteredRoom(Player newPlayer) { }
         public virtual void OnPlayerLeftRoom(Player otherPlayer) { }
         public virtual void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged) { }
-        public virtual void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps) { }
         public virtual void OnMasterClientSwitched(Player newMasterClient) { }
     }
 }

@@ -53,24 +53,20 @@ namespace Photon.Realtime
         public int ActorNumber { get; }
         public bool IsLocal { get; }
         public string NickName { get; set; } = "";
-        public string UserId { get; internal set; }
         public Hashtable CustomProperties { get; } = new Hashtable();
         public bool IsMasterClient => PhotonNetwork.MasterClient == this;
 
-        internal Player(int actorNumber, bool isLocal, string userId)
+        internal Player(int actorNumber, bool isLocal)
         {
             ActorNumber = actorNumber;
             IsLocal = isLocal;
-            UserId = userId;
         }
 
-        /// <summary>Merges the values (null removes a key); in a room, OnPlayerPropertiesUpdate follows on the next frame.</summary>
+        /// <summary>Merges the values (null removes a key).</summary>
         public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null)
         {
             if (propertiesToSet == null) return false;
-            Hashtable changed = PhotonNetwork.Merge(CustomProperties, propertiesToSet);
-            if (PhotonNetwork.InRoom)
-                PhotonNetwork.NetworkingClient.Callback<IInRoomCallbacks>(t => t.OnPlayerPropertiesUpdate(this, changed));
+            PhotonNetwork.Merge(CustomProperties, propertiesToSet);
             return true;
         }
 
@@ -146,8 +142,6 @@ namespace Photon.Realtime
             public int Ping;
         }
 
-        public string AppIdRealtime = "";
-        public string AppVersion = "";
         public string FixedRegion = "";
         public List<RegionEntry> Regions = new List<RegionEntry>();
     }
@@ -208,7 +202,7 @@ namespace Photon.Realtime
         public RegionHandler RegionHandler { get; private set; }
         public ClientState State { get; internal set; } = ClientState.PeerCreated;
         public string CloudRegion { get; private set; }
-        public Player LocalPlayer { get; } = new Player(1, true, "local");
+        public Player LocalPlayer { get; } = new Player(1, true);
         public Room CurrentRoom { get; internal set; }
         public bool InLobby => State == ClientState.JoinedLobby;
         public bool IsConnected => State != ClientState.PeerCreated && State != ClientState.Disconnected;
@@ -242,7 +236,6 @@ namespace Photon.Realtime
         {
             if (CurrentRoom != null) return false;
             RegionHandler = new RegionHandler(_settings ?? PhotonNetwork.PhotonServerSettings.AppSettings);
-            if (!IsConnected) Callback<IConnectionCallbacks>(t => t.OnConnected());
             State = ClientState.ConnectedToNameServer;
             CloudRegion = null;
             RegionHandler handler = RegionHandler;
@@ -266,7 +259,6 @@ namespace Photon.Realtime
                 Callback<IConnectionCallbacks>(t => t.OnDisconnected(DisconnectCause.InvalidRegion));
                 return false;
             }
-            if (!IsConnected) Callback<IConnectionCallbacks>(t => t.OnConnected());
             State = ClientState.ConnectedToMasterServer;
             CloudRegion = region + "/*";
             LoadBalancingPeer.RoundTripTime = RegionHandler.EnabledRegions.First(r => r.Code == region)._settingPing;
@@ -315,7 +307,6 @@ namespace Photon.Realtime
 
     public interface IConnectionCallbacks
     {
-        void OnConnected();
         void OnConnectedToMaster();
         void OnDisconnected(DisconnectCause cause);
         void OnRegionListReceived(RegionHandler regionHandler);
@@ -323,7 +314,6 @@ namespace Photon.Realtime
 
     public interface ILobbyCallbacks
     {
-        void OnJoinedLobby();
         void OnRoomListUpdate(List<RoomInfo> roomList);
     }
 
@@ -343,7 +333,6 @@ namespace Photon.Realtime
         void OnPlayerEnteredRoom(Player newPlayer);
         void OnPlayerLeftRoom(Player otherPlayer);
         void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged);
-        void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps);
         void OnMasterClientSwitched(Player newMasterClient);
     }
 

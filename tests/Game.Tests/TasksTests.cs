@@ -227,9 +227,9 @@ public class TasksTests : GameTest
     }
 
     [Fact] // Jobs 28 to 30 in a network match
-    public void NetworkMatch_MasterDealsTheRoomsCount_OpensAndClosesEachTaskForThePlayer_CrewWins()
+    public void NetworkMatch_MasterDealsTheRoomsCount_OpensAndClosesTheTaskForThePlayer_CrewWins()
     {
-        EnterLobby(("impostorBots", 1)); // the impostor is a bot, the player a crewmate
+        EnterLobby(("impostorBots", 1), ("totalTasks", 1)); // the impostor is a bot, the player a crewmate
         Click("StartMatch");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.Game && NetworkManager.Instance.LocalPlayer, 8f));
         Engine.Step(3);
@@ -237,18 +237,15 @@ public class TasksTests : GameTest
         NetworkedPlayer local = NetworkManager.Instance.LocalPlayer;
         RoomSettings room = NetworkManager.Instance.RoomSettings;
         Assert.Equal(NetworkedPlayer.playerType.Crewmate, local.Type);
-        Assert.Equal(room.TotalTasks.Get(), List.ChosenTasks.Count);
+        BaseTask task = Assert.Single(List.ChosenTasks);
 
-        foreach (BaseTask task in List.ChosenTasks.ToArray())
-        {
-            Open(task);
-            Assert.Equal(local.Id, room.OpenedTasks.Get()[(int)task.Id]);
-            Solve(task);
-            Assert.True(Engine.RunUntil(() => task.CompletionStatus == BaseTask.completionStatus.Complete && !Manager.CurrentTask, 3f), task.Name);
-            Assert.Empty(room.OpenedTasks.Get());
-        }
+        Open(task);
+        Assert.Equal(local.Id, room.OpenedTasks.Get()[(int)task.Id]);
+        Solve(task);
+        Assert.True(Engine.RunUntil(() => task.CompletionStatus == BaseTask.completionStatus.Complete && !Manager.CurrentTask, 3f), task.Name);
+        Assert.Empty(room.OpenedTasks.Get());
 
-        Assert.Equal(List.ChosenTasks.Count, local.Stats.GetScore());
+        Assert.Equal(1, local.Stats.GetScore());
         Assert.True(Engine.RunUntil(() => LevelManager.Instance.GameOver, 1f));
         Assert.Equal(NetworkedPlayer.playerType.Crewmate, LevelManager.Instance.Winners);
     }

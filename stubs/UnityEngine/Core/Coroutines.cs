@@ -16,20 +16,12 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) => _seconds = seconds;
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour _owner;
         internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal bool _done;
-        // What the routine waits for: 0 next frame, 1 fixed step, 2 end of frame, 3 time, 4 another routine/operation.
+        // What the routine waits for: 0 next frame, 3 time, 4 another routine/operation.
         internal int _wait;
         internal long _frame;
         internal double _time;
@@ -115,12 +107,6 @@ namespace UnityEngine
                         co._wait = 3;
                         co._time = Time.timeAsDouble + w._seconds;
                         return;
-                    case WaitForFixedUpdate _:
-                        co._wait = 1;
-                        return;
-                    case WaitForEndOfFrame _:
-                        co._wait = 2;
-                        return;
                     case Coroutine _:
                     case AsyncOperation _:
                         co._wait = 4;
@@ -137,14 +123,13 @@ namespace UnityEngine
             }
         }
 
-        // phase: 0 after Update, 1 after FixedUpdate, 2 end of frame.
-        private static void ResumeCoroutines(int phase)
+        // After Update.
+        private static void ResumeCoroutines()
         {
             foreach (Coroutine co in _coroutines.ToArray())
             {
                 if (co._done) continue;
-                bool ready = phase == 1 ? co._wait == 1 : phase == 2 ? co._wait == 2 :
-                    co._wait == 0 ? Time.frameCount >= co._frame :
+                bool ready = co._wait == 0 ? Time.frameCount >= co._frame :
                     co._wait == 3 ? Time.timeAsDouble >= co._time - 1e-5 :
                     co._wait == 4 && (co._on is Coroutine c ? c._done : ((AsyncOperation)co._on).isDone);
                 if (ready) Advance(co);

@@ -97,14 +97,12 @@ namespace UnityEngine
             {
                 Broadcast("FixedUpdate");
                 PhysicsStep();
-                ResumeCoroutines(1);
                 RunStarts();
             }
             Broadcast("Update");
-            ResumeCoroutines(0);
+            ResumeCoroutines();
             RunInvokes();
             Broadcast("LateUpdate");
-            ResumeCoroutines(2);
             for (int guard = 0; guard < 100 && (_pendingScenes.Count > 0 || _pendingDestroy.Any(p => p.time <= Time.timeAsDouble)); guard++)
             {
                 foreach (var p in _pendingDestroy.Where(p => p.time <= Time.timeAsDouble).ToArray())

@@ -109,7 +109,7 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        internal virtual void CopyFrom(Transform t)
+        internal void CopyFrom(Transform t)
         {
             _localPosition = t._localPosition;
             _localRotation = t._localRotation;
@@ -119,27 +119,10 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
-        public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 sizeDelta = new Vector2(100f, 100f);
-
         public Vector2 anchoredPosition
         {
             get => new Vector2(localPosition.x, localPosition.y);
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-        }
-
-        internal override void CopyFrom(Transform t)
-        {
-            base.CopyFrom(t);
-            if (t is RectTransform r)
-            {
-                anchorMin = r.anchorMin;
-                anchorMax = r.anchorMax;
-                pivot = r.pivot;
-                sizeDelta = r.sizeDelta;
-            }
         }
     }
 }

@@ -3,12 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum GradientMode
-    {
-        Blend = 0,
-        Fixed = 1
-    }
-
     [Serializable]
     public struct GradientColorKey
     {
@@ -33,7 +27,6 @@ namespace UnityEngine
     {
         public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        public GradientMode mode = GradientMode.Blend;
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
@@ -70,7 +63,7 @@ namespace UnityEngine
             {
                 j++;
             }
-            if (j == 0 || mode == GradientMode.Fixed)
+            if (j == 0)
             {
                 j = Math.Min(j, count - 1);
                 return 1f;
