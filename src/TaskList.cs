@@ -158,7 +158,6 @@ public class TaskList : MonoBehaviour, IPunObservable
             {
                 _tasksSeed = (uint)UnityEngine.Random.Range(0, uint.MaxValue);
                 _taskRNG = new PredictableRandomNumberGenerator(_tasksSeed);
-                _ready = true;
                 GenerateTasks();
                 _view.RPC("BroadcastTasks", RpcTarget.OthersBuffered, _tasksSeed);
             }
@@ -174,7 +173,8 @@ public class TaskList : MonoBehaviour, IPunObservable
     }
 
     /// <summary>
-    /// Task setup waits on _ready, so non-master clients build nothing until their player spawns.
+    /// Task setup waits on _ready, so in multiplayer, on the master too, nothing is built until the
+    /// local player spawns.
     /// </summary>
     private void OnPlayerSpawned(GameObject player)
     {
@@ -565,8 +565,6 @@ public class TaskList : MonoBehaviour, IPunObservable
                 // draw a replacement.
                 if (CompletedTasksCount <= TaskCount - _maxConcurrentTasks)
                 {
-                    _chosenTasks.Remove(task);
-
                     _tasksTexts.Remove(_taskText.gameObject);
 
                     if (_taskText)
@@ -580,8 +578,10 @@ public class TaskList : MonoBehaviour, IPunObservable
                         Destroy(_miniMapIcon);
                     }
 
+                    // Drawn while the finished task is still listed, so it can't be its own
+                    // replacement (reset, then completed again by the master's close).
                     AddNextTask();
-
+                    _chosenTasks.Remove(task);
                 }
             }
         }

@@ -27,6 +27,8 @@ public static partial class Scenes
         var taskListUI = Obj("TaskListUI", play.Canvas);
         var title = Add<Text>("TaskTitle", play.Canvas);
         var taskCamera = Obj("TaskCamera", null, false).AddComponent<Camera>();
+        // The prompt ("Press F to open") a task shows while the player stands at it.
+        Add<InteractMessageUI>("InteractMessage", play.Canvas).Set("_messageText", Label("InteractText", play.Canvas));
 
         var tasks = Obj("Tasks");
         tasks.AddComponent<PhotonView>();
@@ -50,6 +52,7 @@ public static partial class Scenes
             var cable = cables[i] = TaskBox("Cable" + i, ui, new Vector3(-0.8f, 0.4f - 0.8f * i, 0f), 0.2f).AddComponent<MouseDragable>().Set("_autoResetOnRelease", false);
             var socket = TaskBox("Socket" + i, ui, new Vector3(0.8f, -0.4f + 0.8f * i, 0f), 0.2f, true).AddComponent<ContactEvent>().Set("_objectsFilter", new[] { cable.gameObject });
             Ev<gameObjectEvent>(socket, "_onContact").AddListener(go => wiring.TryConnect(cable));
+            Ev<UnityEvent>(wiring, "_onOpen").AddListener(socket.Clear); // reopened: the reset cables stay unplugged
         }
         wiring.Set("_cables", cables);
 
@@ -128,6 +131,10 @@ public static partial class Scenes
         var download = NewTask<TimerTask>("Download Data", 9, level, out ui).Set("_timer", new Timer(1f));
         TaskButton("Download", ui, Vector3.zero, download.StartTimer);
         Ev<UnityEvent>(download, "_onTimerEnds").AddListener(() => download.SetProgress(1f));
+
+        // A second pump: the pool holds one task more than the list, so a finished task has a replacement.
+        var garbage = NewTask<CounterTask>("Empty Garbage", 11, level, out ui).Set("_totalAmount", 3);
+        TaskButton("Pump", ui, Vector3.zero, garbage.IncreaseCount);
 
         // The sabotage (challenge) task: off the pool; armed by a sabotage, it unlocks the tasks when done.
         var power = NewTask<CounterTask>("Restore Power", 10, level, out ui).Set("_totalAmount", 2).Set("_canBeLocked", false);

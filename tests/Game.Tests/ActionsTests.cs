@@ -113,6 +113,7 @@ public class ActionsTests : GameTest
     {
         StartOnlineMatch(impostor: true);
         Engine.Step();
+        Assert.DoesNotContain(TaskList.Instance.TaskPool, t => t.GetComponentInChildren<bl_MiniMapItem>()); // no crew task icons
         GameObject icon = Object.FindObjectOfType<Advance_bl_MiniMapItem>().iconItem;
         BaseTask challenge = TaskList.Instance.ChallengeTasks[0];
         Image bar = (Image)Object.FindObjectOfType<SabotageTaskCooldownUI>().Get("_fillBar");

@@ -151,6 +151,9 @@ public class TasksTests : GameTest
         StartMatch();
         var task = UnityEngine.Object.FindObjectOfType<FixWiringTask>();
         var input = LevelManager.Instance.Player.GetComponent<ControlFreakInput>();
+        LevelManager.Instance.Player.SetPosition(task.transform.position);
+        Engine.Step(2);
+        Assert.Equal("Press F to open", Text("InteractText"));
 
         Open(task);
         Assert.True(Cursor.visible);
@@ -162,6 +165,7 @@ public class TasksTests : GameTest
         Vector3 spot = cable.parent.TransformPoint(new Vector3(0f, 0.6f, 0f));
         Drag(cable, spot);
         Assert.True((cable.position - spot).magnitude < 0.01f);
+        Drag(cable, Control(task, "Socket0").position); // one of two cables plugged in
 
         Input.PressKey(KeyCode.Escape);
         Engine.Step();
@@ -170,6 +174,11 @@ public class TasksTests : GameTest
         Assert.False(Cursor.visible);
         Assert.True(input.enabled);
         Assert.Equal(BaseTask.completionStatus.Idle, task.CompletionStatus);
+
+        // Closed half done, it starts over when opened again and can be finished.
+        Open(task);
+        Solve(task);
+        Assert.Equal(BaseTask.completionStatus.Complete, task.CompletionStatus);
     }
 
     [Fact] // Job 30 and job 2's win path
@@ -192,6 +201,29 @@ public class TasksTests : GameTest
         Assert.Equal(NetworkedPlayer.playerType.Crewmate, LevelManager.Instance.Winners);
         Assert.True(GameObject.Find("WinPanel"));
         Assert.True(EasySettingsProvider<ShopSettings>.Instance.LoadPlayerMoney() > money);
+    }
+
+    [Fact] // Jobs 28 and 30: a room with more tasks than the list holds
+    public void NetworkMatch_AFinishedTaskIsReplacedByAnotherAndCountsOnce()
+    {
+        EnterLobby(("impostorBots", 1), ("totalTasks", 10));
+        UnityEngine.Random.InitState(2); // a seed whose next draw after the deal is a listed task
+        Click("StartMatch");
+        Assert.True(Engine.RunUntil(() => InScene(Scenes.Game) && NetworkManager.Instance.LocalPlayer, 8f));
+        Engine.Step(3);
+        StopBots();
+        Assert.All(List.ChosenTasks, t => Assert.NotNull(t.GetComponentInChildren<bl_MiniMapItem>())); // the crewmate host's icons
+
+        // Finishes the task the generator draws next, the one that could come back as its own replacement.
+        var rng = new PredictableRandomNumberGenerator((long)List.Get("_taskRNG").Get("_seed"));
+        BaseTask task = List.TaskPool[rng.Next(0, List.TaskPool.Length)];
+        Assert.Contains(task, List.ChosenTasks);
+        Open(task);
+        Solve(task);
+        Assert.True(Engine.RunUntil(() => !Manager.CurrentTask, 3f));
+        Assert.Equal(1, List.GetCompletedTasks);
+        Assert.DoesNotContain(task, List.ChosenTasks);
+        Assert.Equal(9, List.ChosenTasks.Count(t => t.CompletionStatus == BaseTask.completionStatus.Idle));
     }
 
     [Fact] // Job 30: the rules of a mini-game
