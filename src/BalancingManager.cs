@@ -42,8 +42,9 @@ public class BalancingManager : MonoBehaviourPunCallbacks
 
     public override void OnConnectedToMaster()
     {
-        // Skips the ping step if the name server connection was already requested.
-        if (_connectedToNameServer == false)
+        // Skips the ping step if the name server connection was already requested, or if this is
+        // PhotonNetwork's own OnConnectedToMaster (e.g. offline mode) before this client connects.
+        if (_connectedToNameServer == false && _balancingClient.IsConnected)
         {
             Debug.Log("Balancing Connected to Master! " + PhotonNetwork.ServerAddress);
 

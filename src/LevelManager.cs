@@ -111,6 +111,7 @@ public class LevelManager : MonoBehaviour
 
         NetworkManager.Instance.OnEndGameEvent += OnEndGame;
         NetworkManager.Instance.OnHostFireRematch += OnHostFireRematch;
+        NetworkManager.Instance.OnNetworkDisconnected += OnNetworkDisconnected;
         if (TaskList.Instance)
         {
             // Raised only outside multiplayer; there the master sends the winners itself.
@@ -143,6 +144,7 @@ public class LevelManager : MonoBehaviour
 
         NetworkManager.Instance.OnEndGameEvent -= OnEndGame;
         NetworkManager.Instance.OnHostFireRematch -= OnHostFireRematch;
+        NetworkManager.Instance.OnNetworkDisconnected -= OnNetworkDisconnected;
         NetworkManager.Instance.OnRoomJoined -= OnRoomJoined;
         NetworkManager.Instance.OnGoOnline -= CreateOfflineRoom;
     }
@@ -465,6 +467,16 @@ public class LevelManager : MonoBehaviour
             PhotonNetwork.LeaveRoom();
         }
         SceneManager.LoadScene(EasySettingsProvider<MainSettings>.Instance.MainMenuScene);
+    }
+
+    /// <summary>
+    /// A dropped connection shows the connection-lost scene; a disconnect the game asked for itself
+    /// (leaving, going offline) does not count.
+    /// </summary>
+    private void OnNetworkDisconnected(DisconnectCause cause)
+    {
+        if (cause == DisconnectCause.DisconnectByClientLogic) return;
+        SceneManager.LoadScene(EasySettingsProvider<MainSettings>.Instance.ConnectionLostScene);
     }
 
     private void LoadPlayScene()

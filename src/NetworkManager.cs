@@ -328,7 +328,7 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
         Debug.Log("Connected to Master! " + PhotonNetwork.ServerAddress);
         Connect();
         OnGoOnline?.Invoke();
-        _roomSettings?.FetchAllProperties();
+        if (PhotonNetwork.InRoom) _roomSettings?.FetchAllProperties();
     }
 
     public override void OnMasterClientSwitched(Player newMasterClient)

@@ -571,6 +571,8 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
         _avatar.transform.parent = null;
 
         StartCoroutine(delayInstantiate(_color, _hat));
+        // The owner sends its position a frame after spawn, so the others' copies start there.
+        StartCoroutine(DelayBroadcastPosition());
 
         // Only the owner simulates movement. Remote copies are moved by the interpolation in
         // AvatarRoutine.
@@ -860,9 +862,9 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
 
             #region Send Next State Queue
             // The send rate is clamped by distance. Its value is a period in units of a timer that
-            // counts down from 1. Because the default minimum (2) is larger than the default
-            // maximum (0.1), the result with the defaults is always the maximum, 0.1.
-            float sendRate = Mathf.Clamp(distance * _sendRateByDistance, _minSendRate, _maxSendRate);
+            // counts down from 1, so the "max" rate (0.1) is the lower bound and the "min" one (2)
+            // the upper: the nearer the target, the shorter the period.
+            float sendRate = Mathf.Clamp(distance * _sendRateByDistance, _maxSendRate, _minSendRate);
             // Example: with sendRate 0.1 and a multiplier of 1, each frame removes deltaTime × 10
             // from the timer, so about ten sends happen per second.
             float sendTime = Time.deltaTime * (1 / sendRate) * NetworkManager.Instance.GetSendRateMultiplier();
@@ -926,7 +928,7 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
             #region Fill next State Queue
             // The queue rate sets how often a snapshot is taken for this target. It uses the same
             // countdown-from-1 scheme as the send timer.
-            float queueRate = Mathf.Clamp(distance * _syncQueueRateByDistance, _minQueueRate, _maxQueueRate);
+            float queueRate = Mathf.Clamp(distance * _syncQueueRateByDistance, _maxQueueRate, _minQueueRate);
             float queueTime = Time.deltaTime * (1 / queueRate);
             _syncTargets[i].QueueRate -= queueTime;
 

@@ -140,6 +140,13 @@ namespace Photon.Pun
             _client.Disconnect();
         }
 
+        /// <summary>Stand-in only: the connection drops (e.g. a server timeout): out of the room, OnDisconnected(cause) next frame.</summary>
+        public static void DropConnection(DisconnectCause cause)
+        {
+            if (InRoom) LeaveServerRoom();
+            _client.Disconnect(cause);
+        }
+
         // ---------- lobby and matchmaking ----------
 
         /// <summary>OnJoinedLobby, then OnRoomListUpdate with every room the lobby lists (visible, open, not full).</summary>

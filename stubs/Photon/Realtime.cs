@@ -274,13 +274,13 @@ namespace Photon.Realtime
             return true;
         }
 
-        public void Disconnect()
+        public void Disconnect(DisconnectCause cause = DisconnectCause.DisconnectByClientLogic)
         {
             if (!IsConnected) return;
             State = ClientState.Disconnected;
             CloudRegion = null;
             LoadBalancingPeer.RoundTripTime = 0;
-            Callback<IConnectionCallbacks>(t => t.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
+            Callback<IConnectionCallbacks>(t => t.OnDisconnected(cause));
         }
 
         /// <summary>Dispatches the callbacks queued before this call.</summary>

@@ -2,6 +2,7 @@ using System.Linq;
 using CyviRa.Settings;
 using Opsive.Shared.Input.ControlFreak;
 using Photon.Pun;
+using Photon.Realtime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -175,8 +176,8 @@ public class MatchFlowTests : GameTest
         Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().name);
     }
 
-    [Fact] // Job 32, in a multiplayer match
-    public void Hud_ShowsTimeLeftCrewmatesAliveAndTasksLeft_InAMultiplayerMatch()
+    [Fact] // Job 32, in a multiplayer match, and a dropped connection
+    public void Hud_ShowsTimeLeftCrewmatesAliveAndTasksLeft_InAMultiplayerMatch_ALostConnectionIsShown()
     {
         EnterLobby();
         Click("StartMatch");
@@ -185,5 +186,11 @@ public class MatchFlowTests : GameTest
         Assert.Matches(@"^\d+:\d\d$", Find<TextMeshProUGUI>("TimeLeft").text);
         Assert.Equal(NetworkManager.Instance.GetCrewmates(true).Length.ToString(), Find<TextMeshProUGUI>("CrewmatesAlive").text);
         Assert.Equal((TaskList.Instance.TaskCount - TaskList.Instance.GetCompletedTasks).ToString(), Find<TextMeshProUGUI>("TasksLeft").text);
+
+        // The connection drops: the connection-lost scene, whose button leads back to the menu.
+        PhotonNetwork.DropConnection(DisconnectCause.ServerTimeout);
+        Assert.True(Engine.RunUntil(() => InScene(Scenes.ConnectionLost), 1f));
+        Click("MainMenuButton");
+        Assert.True(InScene(Scenes.MainMenu));
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using ExitGames.Client.Photon;
 using Photon.Pun;
@@ -36,10 +38,31 @@ public class MultiplayerMenuTests : GameTest
 
     private static bool InLobbyScene() => SceneManager.GetActiveScene().name == Scenes.Lobby;
 
-    [Fact] // Job 14
-    public void GoOnline_FindsAndSavesTheBestRegion_GoOfflineDisconnects()
+    [Fact] // Job 14, again after a single-player match played while online
+    public void GoOnline_FindsAndSavesTheBestRegion_AlsoAfterASinglePlayerMatch_GoOfflineDisconnects()
     {
-        GoOnline();
+        // Play disconnects (no lost connection) and the match's offline mode reaches the balancing manager too;
+        // back in the menu, going online still pings the regions, and nothing throws on the way.
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            GoOnline();
+            Click("BackButton");
+            Click("PlayButton");
+            Assert.True(Engine.RunUntil(() => InScene(Scenes.Game) && LevelManager.Instance.Player, 2));
+            Click("PauseButton");
+            Click("MainMenuButton");
+            Click("MultiplayerButton");
+            Click("GoOnline");
+            Assert.True(Engine.RunUntil(() => Shown("OnlineOptions"), 2));
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.DoesNotContain("Exception", log.ToString());
 
         Assert.Equal("eu", PlayerPrefs.GetString(RegionKey));
         Assert.Equal("eu", Text("Region"));

@@ -7,24 +7,26 @@ using Xunit;
 /// <summary>Movement sync between clients: the one local client plays both sides through the Photon stand-in.</summary>
 public class SyncTests : GameTest
 {
-    [Fact] // Job 22
-    public void RemoteCopy_FollowsTheMovementEvents_SnapsOnEvent12_AndTheOwnerIsKeptAboveTheLevel()
+    [Fact] // Jobs 21 and 22
+    public void RemoteCopy_StaysWhereItsOwnerSpawned_FollowsTheMovementEvents_SnapsOnEvent12_AndTheOwnerIsKeptAboveTheLevel()
     {
         EnterLobby();
         NetworkedPlayer local = NetworkManager.Instance.LocalPlayer;
-        PhotonNetwork.AddRemotePlayer(2);
-        var copy = PhotonNetwork.InstantiateAs(2, "Player", Vector3.zero, Quaternion.identity, new object[] { (byte)0, (byte)0, false })
-            .GetComponent<NetworkedPlayer>();
-        Engine.Step(2);
         Vector3 start = local.transform.position;
+        PhotonNetwork.AddRemotePlayer(2);
+        // The test plays player 2's client: the local player's copy there is made where it spawned, and what the
+        // local client sends to it (its position a frame after spawn, then its movement) comes back as player 2's
+        // own events, for its copy.
+        var copy = PhotonNetwork.InstantiateAs(2, "Player", start, Quaternion.identity, new object[] { (byte)0, (byte)0, false })
+            .GetComponent<NetworkedPlayer>();
+        Relay(copy, 2);
+        Assert.Equal(start, copy.transform.position);
 
-        // The local player walks; the test plays player 2's client: what the local client sends to it comes back
-        // as player 2's own movement, for its copy.
         Input.SetKey(KeyCode.W, true);
         Relay(copy, 50);
         Input.SetKey(KeyCode.W, false);
         Assert.True(Vector3.Distance(start, local.transform.position) > 3f);
-        Relay(copy, 250); // a near player is sent to every 4 s in the lobby
+        Relay(copy, 50); // a near player is sent to often (one 20 m away or more every 4 s in the lobby)
         Assert.True(Vector3.Distance(copy.transform.position, local.transform.position) < 0.05f);
 
         // A snap from anyone but the copy's owner is ignored; the owner's puts it there at once.
@@ -47,14 +49,14 @@ public class SyncTests : GameTest
     {
         for (int i = 0; i < frames; i++)
         {
-            PhotonNetwork.RaisedEvents.Clear();
-            Engine.Step();
-            foreach (EventData sent in PhotonNetwork.RaisedEvents.Where(e => e.Code == 9))
+            foreach (EventData sent in PhotonNetwork.RaisedEvents.Where(e => e.Code == 9 || e.Code == 12))
             {
                 var data = (object[])((object[])sent.CustomData).Clone();
                 data[0] = copy.Id;
-                PhotonNetwork.DeliverEvent(9, data, 2);
+                PhotonNetwork.DeliverEvent(sent.Code, data, 2);
             }
+            PhotonNetwork.RaisedEvents.Clear();
+            Engine.Step();
         }
     }
 }
