@@ -307,6 +307,9 @@ public class AiControllerData
 
     public List<Vector3> PathPoints = new List<Vector3>();
 
+    // A single-player bot's roam range and wait from its level (LevelManager); 0 keeps the behavior's own.
+    public float RoamRange, RoamWait;
+
     public void Init(float thinkRate)
     {
         Target = Vector3.zero;

@@ -149,8 +149,8 @@ public class LevelManager : MonoBehaviour
 
     private void Update()
     {
-        // Only the master ends a match on time.
-        if (_matchStarted && !_gameOver && PhotonNetwork.IsMasterClient && TimeLeft() <= 0)
+        // Only the master ends a match on time, and only a multiplayer one (the single-player HUD shows no clock).
+        if (_matchStarted && !_gameOver && _gameMode == gameMode.Multiplayer && PhotonNetwork.IsMasterClient && TimeLeft() <= 0)
         {
             SendWinnersEvent(NetworkedPlayer.playerType.Imposter);
         }
@@ -191,6 +191,13 @@ public class LevelManager : MonoBehaviour
         {
             LevelsSettings.LevelData level = EasySettingsProvider<LevelsSettings>.Instance.GenerateLevelData(SelectedLevel);
             SpawnBots(NetworkedPlayer.playerType.Imposter, level.enemies);
+            // The level's stats: a speed on top of the bots' own, and the range and wait they roam with.
+            foreach (NetworkedPlayer bot in NetworkManager.Instance.GetImpostors())
+            {
+                bot.Locomotion.MotorAcceleration += new Vector3(level.speed, 0f, level.speed);
+                bot.GetComponent<AiController>().Data.RoamRange = level.roamRange;
+                bot.GetComponent<AiController>().Data.RoamWait = level.roamWait;
+            }
         }
         else if (_gameMode == gameMode.Multiplayer && NetworkManager.Instance.RoomSettings.CustomSettings.Get())
         {

@@ -18,7 +18,7 @@ public class RoamAroundBehavior : AiBehaviorBase
         MoveRandomly(ai);
 
         ai.Data.Timer.SetTime(_pathUpdateRate, true);
-        ai.Data.TimerC.SetTime(_roamWait, true);
+        ai.Data.TimerC.SetTime(ai.Data.RoamWait > 0f ? ai.Data.RoamWait : _roamWait, true);
     }
 
     public override void OnUpdate(AiController ai)
@@ -63,11 +63,11 @@ public class RoamAroundBehavior : AiBehaviorBase
     }
 
     /// <summary>
-    /// Heads for a random point within _roamRange on the ground plane.
+    /// Heads for a random point within the roam range (the bot's level one, if set) on the ground plane.
     /// </summary>
     protected void MoveRandomly(AiController ai)
     {
-        Vector3 offset = Random.insideUnitSphere * _roamRange;
+        Vector3 offset = Random.insideUnitSphere * (ai.Data.RoamRange > 0f ? ai.Data.RoamRange : _roamRange);
         offset.y = 0f;
         ai.Data.Target = ai.transform.position + offset;
 

@@ -25,6 +25,10 @@ public static partial class Scenes
         events.OnPlayerExitedHidingSpotZone.AddListener(() => prompt.SetActive(false));
         events.OnPlayerActivatedHidingSpot.AddListener(() => prompt.SetActive(false));
         events.OnPlayerDeactivatedHidingSpot.AddListener(() => prompt.SetActive(true));
+        // Offline no room gives out the spots: F starts the hide ability itself (online the game's F asks the room
+        // first, which the key would skip).
+        play.LevelManager.OnPlayerSpawned += player => player.GetComponent<NetworkedPlayer>().Locomotion.GetAbility<Teleport>().InputKey =
+            LevelManager.Instance.GameMode == LevelManager.gameMode.Singleplayer ? KeyCode.F : KeyCode.None;
 
         // The impostor's kill button (lit while a kill is possible) and the sabotage cooldown bar.
         var killButton = Add<KillButon>("KillButton", play.Canvas);

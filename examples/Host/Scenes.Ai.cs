@@ -111,7 +111,7 @@ public static partial class Scenes
         TasksManager tasks = Object.FindObjectOfType<TasksManager>(true);
         if (tasks)
         {
-            tasks.OnTasksLocked.AddListener(() => fog.SetFog(1));
+            tasks.OnTasksLockedSpecific.AddListener(task => fog.SetFog(1));
             tasks.OnTasksUnlocked.AddListener(() => fog.SetFog(0));
         }
 

@@ -4,7 +4,9 @@ using Opsive.Shared.Input.ControlFreak;
 using Opsive.UltimateCharacterController.Character;
 using Opsive.UltimateCharacterController.Character.Abilities;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -24,8 +26,10 @@ public static partial class Scenes
         Engine.CreatePrefab("PlayerMinimapIcon", icon =>
         {
             GameObject item = Obj("Icon", icon.transform);
-            item.AddComponent<Image>();
-            item.AddComponent<PlayerSkinEvent>();
+            var image = item.AddComponent<Image>();
+            // The player's colour goes to the icon's Image (its color setter, as the editor wires a property).
+            UnityEventTools.AddPersistentListener((PlayerSkinEvent.ColorEvent)item.AddComponent<PlayerSkinEvent>().Get("_onColor"),
+                (UnityAction<Color>)System.Delegate.CreateDelegate(typeof(UnityAction<Color>), image, "set_color"));
             icon.AddComponent<bl_MiniMapItem>().iconItem = item;
         });
         Engine.CreatePrefab("MultiplayerUI", Hud);
@@ -72,6 +76,8 @@ public static partial class Scenes
             capsule.center = new Vector3(0f, 1f, 0f);
             capsule.height = 2f;
             capsule.radius = 0.5f;
+            // Offline the hiding spots react to this tag (only crewmates hide).
+            if (type == NetworkedPlayer.playerType.Crewmate) capsule.tag = "PlayerTrigger";
 
             var locomotion = go.GetComponent<UltimateCharacterLocomotion>();
             locomotion.AddAbility(new Teleport());

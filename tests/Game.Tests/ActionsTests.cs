@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// The match actions (jobs 23-26): kill, sabotage, invisibility and hiding, played online as the room's host
-/// (the only way the local player can be the impostor) against the room's bots.
+/// (the only way the local player can be the impostor) against the room's bots; hiding also in single-player.
 /// </summary>
 public class ActionsTests : GameTest
 {
@@ -126,6 +126,7 @@ public class ActionsTests : GameTest
         Engine.Click(icon);
         Engine.Step();
         Assert.True(TasksManager.Instance.TasksLocked);
+        Assert.Equal(new Color(0.5f, 0f, 0f, 1f), RenderSettings.fogColor);
         Assert.True(challenge.Active && challenge.enabled);
         Assert.True(Hud<GameObject>("_sabotageUI").activeSelf);
         Assert.True(TasksManager.Instance.SabotageCooldown.Running);
@@ -163,23 +164,32 @@ public class ActionsTests : GameTest
         Assert.True(_player.InvisibleCooldown.Running);
     }
 
-    [Fact] // Job 26
-    public void CrewmateHidesInSpotAndLeaves()
+    [Theory] // Job 26, online (the host gives the spot) and in single-player (F starts the hide itself)
+    [InlineData(true)]
+    [InlineData(false)]
+    public void CrewmateHidesInSpotAndLeaves(bool online)
     {
-        StartOnlineMatch(impostor: false);
+        if (online) StartOnlineMatch(impostor: false);
+        else
+        {
+            LevelManager.SelectedLevel = 1;
+            SceneManager.LoadScene(Scenes.Game);
+            Assert.True(Engine.RunUntil(() => _player = NetworkManager.Instance.LocalPlayer, 2f));
+        }
+        GameObject occluder = GameObject.Find("HidingSpot0").transform.Find("Occluder").gameObject;
         GameObject prompt = Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(true).Single(t => t.name == "HidePrompt").gameObject;
         Assert.False(prompt.activeSelf);
 
-        // Walk into the spot ahead, then F: the host gives the spot and the player drops into it.
+        // Walk into the spot ahead, then F: the player drops into it (online once the host gives the spot).
         Input.SetKey(KeyCode.W, true);
         Assert.True(Engine.RunUntil(() => prompt.activeSelf, 3f));
         Input.SetKey(KeyCode.W, false);
         Vector3 outside = _player.transform.position;
         Input.PressKey(KeyCode.F);
         Assert.True(Engine.RunUntil(() => _player.transform.position.y < -5f, 1f));
-        Assert.True(_player.Hiden);
         Assert.False(_player.Locomotion.UseGravity);
-        Assert.Equal(_player.Id, NetworkManager.Instance.RoomSettings.HidingSpotStates.Get()[0]);
+        if (online) Assert.True(_player.Hiden && NetworkManager.Instance.RoomSettings.HidingSpotStates.Get()[0] == _player.Id);
+        Assert.Equal(!online, occluder.activeSelf); // shown only offline
         Assert.False(prompt.activeSelf);
 
         // F again: back where it stood, the spot free again.
@@ -187,7 +197,8 @@ public class ActionsTests : GameTest
         Assert.True(Engine.RunUntil(() => _player.transform.position.y > -1f, 1f));
         Assert.False(_player.Hiden);
         Assert.True(_player.Locomotion.UseGravity);
-        Assert.Equal(0, NetworkManager.Instance.RoomSettings.HidingSpotStates.Get()[0]);
+        if (online) Assert.Equal(0, NetworkManager.Instance.RoomSettings.HidingSpotStates.Get()[0]);
+        Assert.False(occluder.activeSelf);
         Assert.True((_player.transform.position - outside).magnitude < 0.5f);
         Assert.True(prompt.activeSelf);
     }

@@ -29,7 +29,7 @@ public class AiTests : GameTest
         Assert.All(bots, b => Assert.Equal(NetworkedPlayer.playerType.Imposter, b.Role));
         Assert.All(bots, b => Assert.Equal("RoamAround", Behaviour(b)));
 
-        Assert.True(Engine.RunUntil(() => bots.Any(b => Behaviour(b) == "ChaseCrewmate"), 5f));
+        Assert.True(Engine.RunUntil(() => bots.Any(b => Behaviour(b) == "ChaseCrewmate"), 10f));
         AiController hunter = bots.First(b => Behaviour(b) == "ChaseCrewmate");
         Assert.Same(Player, hunter.Data.Opponent);
         Assert.True(bots.Select((b, i) => b.transform.position != spawns[i]).All(moved => moved));
@@ -39,6 +39,21 @@ public class AiTests : GameTest
         Assert.True(Engine.RunUntil(() => Behaviour(hunter) == "RoamAround", 1f));
         Assert.True(Engine.RunUntil(() => LevelManager.Instance.GameOver, 10f));
         Assert.Equal(NetworkedPlayer.playerType.Imposter, LevelManager.Instance.Winners);
+    }
+
+    [Fact] // Job 31: with the player hidden, the bots roam on the floor (a point off it has no path) for 2 minutes
+    public void BotsRoamOnTheFloorThroughATwoMinuteMatch()
+    {
+        StartMatch();
+        Player.SetPosition(GameObject.Find("HidingSpot0").transform.position + Vector3.down);
+        Engine.Step(2);
+        Input.PressKey(KeyCode.F);
+        for (int second = 0; second < 120; second++)
+        {
+            Engine.RunSeconds(1f);
+            Assert.All(Object.FindObjectsOfType<AiController>(), b => Assert.True(b.transform.position.y > -0.5f));
+        }
+        Assert.False(Player.Dead || LevelManager.Instance.GameOver);
     }
 
     [Fact] // Job 31: a bot drives the player (debug window); a crewmate bot flees and turns invisible

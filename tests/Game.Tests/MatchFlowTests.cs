@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CyviRa.Settings;
 using Opsive.Shared.Input.ControlFreak;
 using Photon.Pun;
@@ -9,14 +11,14 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Jobs 1, 2, 21, 27 and 32: the main menu, a single-player match against bots from its start to its end,
-/// spawning, the ghost, the HUD, minimap and pause menu.</summary>
+/// spawning, the ghost, the HUD, minimap and pause menu (and job 12's colour on a teammate's minimap icon).</summary>
 public class MatchFlowTests : GameTest
 {
     private static NetworkedPlayer Local => NetworkManager.Instance.LocalPlayer;
 
-    private static void StartMatch()
+    private static void StartMatch(int level = 1)
     {
-        LevelManager.SelectedLevel = 1;
+        LevelManager.SelectedLevel = level;
         SceneManager.LoadScene(Scenes.Game);
         Assert.True(Engine.RunUntil(() => LevelManager.Instance.Player, 2f));
         Engine.Step();
@@ -79,17 +81,34 @@ public class MatchFlowTests : GameTest
         Assert.False(Find<Transform>("WinPanel").gameObject.activeSelf);
     }
 
-    [Fact] // Job 2: the time limit
-    public void Match_EndsWithImpostorsWinning_WhenTimeRunsOut()
+    [Fact] // Job 2: a single-player match (its HUD shows no clock) does not end on time, paused or not
+    public void SinglePlayerMatch_DoesNotEndOnTime_WhilePaused()
     {
         StartMatch();
         LevelManager.Instance.Set("_timeLimit", 2f);
-        Engine.RunSeconds(1f);
+        Click("PauseButton");
+        Engine.RunSeconds(3f);
+        Click("ResumeButton");
         Assert.False(LevelManager.Instance.GameOver);
-        Assert.True(Engine.RunUntil(() => LevelManager.Instance.GameOver, 2f));
-        Assert.Equal(NetworkedPlayer.playerType.Imposter, LevelManager.Instance.Winners);
-        Assert.False(Local.Dead);
-        Assert.True(Find<Transform>("LosePanel").gameObject.activeSelf);
+    }
+
+    [Fact] // Job 2: a high level's bots get the speed, roam range and roam wait its level data logs
+    public void HighLevelBots_GetTheLevelsSpeedRoamRangeAndWait()
+    {
+        TextWriter console = System.Console.Out, log = new StringWriter();
+        System.Console.SetOut(log);
+        StartMatch(60);
+        System.Console.SetOut(console);
+        Match logged = Regex.Match(log.ToString(), @"Speed: (\S+), range: (\S+), wait: (\S+), Enemies");
+        float[] stats = logged.Groups.Values.Skip(1).Select(g => float.Parse(g.Value)).ToArray();
+        Assert.All(NetworkManager.Instance.GetImpostors(), bot =>
+        {
+            AiController ai = bot.GetComponent<AiController>();
+            Assert.Equal(4f + stats[0], bot.Locomotion.MotorAcceleration.z); // the prefab's 4 and the level's speed
+            Assert.Equal(stats[1], ai.Data.RoamRange);
+            Assert.InRange(Vector3.Distance(ai.Data.Target, bot.transform.position), 0f, stats[1]);
+            Assert.Equal(stats[2], ai.Data.TimerC.Time); // the wait RoamAround started with
+        });
     }
 
     [Fact] // Job 21
@@ -175,15 +194,27 @@ public class MatchFlowTests : GameTest
         Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().name);
     }
 
-    [Fact] // Job 32, in a multiplayer match
-    public void Hud_ShowsTimeLeftCrewmatesAliveAndTasksLeft_InAMultiplayerMatch()
+    [Fact] // Job 32, in a multiplayer match; job 12: a teammate's minimap icon in its colour; job 2: the time limit
+    public void Hud_ShowsTimeLeftCrewmatesAliveTasksLeftAndTeammatesIcon_TimeLimitEndsTheMatch_InAMultiplayerMatch()
     {
-        EnterLobby();
+        EasySettingsProvider<ShopSettings>.Instance.SavePlayerColor(2);
+        EnterLobby(("totalImpostors", 2), ("impostorBots", 1), ("timeLimit", 1));
         Click("StartMatch");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.Game && NetworkManager.Instance.LocalPlayer, 8f));
         Engine.Step(3);
         Assert.Matches(@"^\d+:\d\d$", Find<TextMeshProUGUI>("TimeLeft").text);
         Assert.Equal(NetworkManager.Instance.GetCrewmates(true).Length.ToString(), Find<TextMeshProUGUI>("CrewmatesAlive").text);
         Assert.Equal((TaskList.Instance.TaskCount - TaskList.Instance.GetCompletedTasks).ToString(), Find<TextMeshProUGUI>("TasksLeft").text);
+
+        NetworkedPlayer teammate = NetworkManager.Instance.GetImpostors().Single(p => p != Local);
+        Color colour = teammate.Avatar.GetComponentInChildren<MeshRenderer>().material.color;
+        Assert.NotEqual(EasySettingsProvider<MainSettings>.Instance.PlayerColors[2], colour);
+        Assert.Equal(colour, teammate.GetComponentInChildren<bl_MiniMapItem>().iconItem.GetComponent<Image>().color);
+
+        // The room's time limit (1 minute) ends the match: impostors win.
+        Engine.RunSeconds(55f);
+        Assert.False(LevelManager.Instance.GameOver);
+        Assert.True(Engine.RunUntil(() => LevelManager.Instance.GameOver, 6f));
+        Assert.Equal(NetworkedPlayer.playerType.Imposter, LevelManager.Instance.Winners);
     }
 }

@@ -76,7 +76,7 @@ public class WorldTests : GameTest
         Assert.False(minimap.enabled);
         Assert.InRange(counter.Renders, 8, 11);
 
-        TasksManager.Instance.LockTasks(true);
+        TasksManager.Instance.LockTasks(true, 0); // as a sabotage of challenge task 0 does
         Assert.Equal(FogMode.Linear, RenderSettings.fogMode);
         Assert.Equal(new Color(0.5f, 0f, 0f, 1f), RenderSettings.fogColor);
         TasksManager.Instance.LockTasks(false);

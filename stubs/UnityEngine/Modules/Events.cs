@@ -11,19 +11,21 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     // A listener set in the editor: serialized, so Instantiate copies it and re-points a target inside the copy.
+    // A dynamic one takes the event's own argument instead of a fixed one.
     [Serializable]
     public class PersistentCall
     {
         [SerializeField] internal Object _target;
         [SerializeField] internal string _method, _parameter;
         [SerializeField] internal object _argument;
+        [SerializeField] internal bool _dynamic;
 
-        internal void Invoke()
+        internal void Invoke(object eventArgument)
         {
             if (!_target) return;
             Type[] types = _parameter == null ? Type.EmptyTypes : new[] { Type.GetType(_parameter) };
             MethodInfo m = _target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, types, null);
-            m.Invoke(_target, _parameter == null ? null : new[] { _argument });
+            m.Invoke(_target, _parameter == null ? null : new[] { _dynamic ? eventArgument : _argument });
         }
     }
 
@@ -32,7 +34,7 @@ namespace UnityEngine.Events
     {
         [SerializeField] private List<PersistentCall> _persistentCalls = new List<PersistentCall>();
 
-        internal void AddPersistent(Delegate call, object argument)
+        internal void AddPersistent(Delegate call, object argument, bool dynamic = false)
         {
             ParameterInfo[] parameters = call.Method.GetParameters();
             _persistentCalls.Add(new PersistentCall
@@ -40,16 +42,17 @@ namespace UnityEngine.Events
                 _target = call.Target as Object ?? throw new ArgumentException("A persistent listener calls a method of a UnityEngine.Object"),
                 _method = call.Method.Name,
                 _parameter = parameters.Length == 0 ? null : parameters[0].ParameterType.AssemblyQualifiedName,
-                _argument = argument
+                _argument = argument,
+                _dynamic = dynamic
             });
         }
 
         // Persistent listeners are called first, as in Unity.
-        protected void InvokePersistent()
+        protected void InvokePersistent(object eventArgument = null)
         {
             foreach (PersistentCall call in _persistentCalls.ToArray())
             {
-                call.Invoke();
+                call.Invoke(eventArgument);
             }
         }
     }
@@ -88,7 +91,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            InvokePersistent();
+            InvokePersistent(arg0);
             if (_calls == null)
             {
                 return;
@@ -111,5 +114,8 @@ namespace UnityEditor.Events
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistent(call, null);
 
         public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument) => unityEvent.AddPersistent(call, argument);
+
+        // A dynamic listener: called with the event's own argument.
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.AddPersistent(call, null, true);
     }
 }

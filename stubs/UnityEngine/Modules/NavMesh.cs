@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.AI's NavMesh (Unity can't be had here): no baked mesh, so every point is on
-// the mesh and every path is the straight line from start to end.
+// Stand-in for UnityEngine.AI's NavMesh (Unity can't be had here): no baked mesh, so every point samples as
+// on the mesh, and a path is the straight line from start to end when the end has ground (a solid collider
+// a unit above or below it at most); to a point with no ground there is no path.
 namespace UnityEngine.AI
 {
     public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
@@ -36,9 +37,10 @@ namespace UnityEngine.AI
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
-            path.corners = new[] { sourcePosition, targetPosition };
-            path.status = NavMeshPathStatus.PathComplete;
-            return true;
+            bool ground = Physics.Raycast(targetPosition + Vector3.up, Vector3.down, out _, 2f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
+            path.corners = ground ? new[] { sourcePosition, targetPosition } : new Vector3[0];
+            path.status = ground ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid;
+            return ground;
         }
     }
 }
