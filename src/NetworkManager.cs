@@ -363,6 +363,12 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
         CreateRoom(UnityEngine.Random.Range(0, 1000).ToString());
     }
 
+    // The left room's settings go with it, so the menu edits its own pre-settings again.
+    public override void OnLeftRoom()
+    {
+        _roomSettings = null;
+    }
+
     public override void OnJoinedRoom()
     {
         _playerList = PhotonNetwork.PlayerList;

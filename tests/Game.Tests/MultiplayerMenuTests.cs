@@ -96,25 +96,29 @@ public class MultiplayerMenuTests : GameTest
         Assert.Equal(1, Find<TMP_Dropdown>("Regions").value);
     }
 
-    [Fact] // Job 16
-    public void CreateRoom_WithPreSettings_PublishesTheRoomAndLoadsTheLobby()
+    [Fact] // Job 16, again after leaving a room
+    public void CreateRoom_WithPreSettings_PublishesTheRoomAndLoadsTheLobby_AlsoAfterLeavingOne()
     {
-        GoOnline();
-        Click("CreateRoom");
-        Engine.Step(2);
-        Find<Slider>("totalTasks").value = 7;
+        foreach (byte tasks in new byte[] { 7, 5 })
+        {
+            GoOnline();
+            Click("CreateRoom");
+            Engine.Step(2);
+            Find<Slider>("totalTasks").value = tasks;
 
-        Click("Confirm");
-        Assert.True(Engine.RunUntil(InLobbyScene, 2));
-        Engine.Step(3);
+            Click("Confirm");
+            Assert.True(Engine.RunUntil(InLobbyScene, 2));
+            Engine.Step(3);
 
-        string[] names = Resources.Load<TextAsset>("RoomNames").text.ToUpper().Split(',');
-        var listed = PhotonNetwork.LobbyRooms.Single();
-        Assert.Contains(listed.Name, names);
-        Assert.Equal((byte)7, listed.CustomProperties["TT"]);
-        Assert.Equal(3, listed.MaxPlayers);
+            string[] names = Resources.Load<TextAsset>("RoomNames").text.ToUpper().Split(',');
+            var listed = PhotonNetwork.LobbyRooms.Single();
+            Assert.Contains(listed.Name, names);
+            Assert.Equal(tasks, listed.CustomProperties["TT"]);
+            Assert.Equal(3, listed.MaxPlayers);
+            Click("PauseButton");
+            Click("MainMenuButton");
+        }
     }
-
     [Fact] // Job 17: browse the list, join from a row
     public void FindRoom_ListsRooms_JoinFromTheList()
     {
