@@ -197,8 +197,9 @@ public class LevelManager : MonoBehaviour
             foreach (NetworkedPlayer bot in NetworkManager.Instance.GetImpostors())
             {
                 bot.Locomotion.MotorAcceleration += new Vector3(level.speed, 0f, level.speed);
-                bot.GetComponent<AiController>().Data.RoamRange = level.roamRange;
-                bot.GetComponent<AiController>().Data.RoamWait = level.roamWait;
+                AiControllerData data = bot.GetComponent<AiController>().Data;
+                data.RoamRange = level.roamRange;
+                data.RoamWait = level.roamWait;
             }
         }
         else if (_gameMode == gameMode.Multiplayer && NetworkManager.Instance.RoomSettings.CustomSettings.Get())
