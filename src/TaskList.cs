@@ -716,9 +716,9 @@ public class TaskList : MonoBehaviour, IPunObservable
             if (!_challengeTasks[taskIndex].Active)
             {
                 Debug.Log(_challengeTasks[taskIndex] + " Accepted sabotage request, broadcasting...");
-                // Clears this view's buffered RPCs before the broadcast. The sabotage itself goes
-                // to All and is not buffered.
-                PhotonNetwork.CleanRpcBufferIfMine(_view);
+                // Clears this view's buffered sabotage cooldown before the broadcast. The sabotage
+                // itself goes to All and is not buffered.
+                PhotonNetwork.RemoveBufferedRPCs(_view.ViewID, "BroadcastSabotageCooldown");
                 _view.RPC("ResponseSabotageClient", RpcTarget.All, taskIndex);
                 PhotonNetwork.SendAllOutgoingCommands();
             }

@@ -115,7 +115,7 @@ public class TasksManager : MonoBehaviour, IPunObservable
             if (PhotonNetwork.IsMasterClient)
             {
                 _sabotageCooldown.SetTime(_sabotageCooldownValue, true);
-                PhotonNetwork.CleanRpcBufferIfMine(_view);
+                PhotonNetwork.RemoveBufferedRPCs(_view.ViewID, "BroadcastSabotageCooldown");
                 _view.RPC("BroadcastSabotageCooldown", RpcTarget.AllBuffered, _sabotageCooldown.CurrentTime);
                 PhotonNetwork.SendAllOutgoingCommands();
             }
@@ -200,7 +200,7 @@ public class TasksManager : MonoBehaviour, IPunObservable
         if (PhotonNetwork.IsMasterClient)
         {
             _sabotageCooldown.Reset();
-            PhotonNetwork.CleanRpcBufferIfMine(_view);
+            PhotonNetwork.RemoveBufferedRPCs(_view.ViewID, "BroadcastSabotageCooldown");
             _view.RPC("BroadcastSabotageCooldown", RpcTarget.AllBuffered, _sabotageCooldown.CurrentTime);
             PhotonNetwork.SendAllOutgoingCommands();
         }

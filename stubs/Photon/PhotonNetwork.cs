@@ -362,7 +362,7 @@ namespace Photon.Pun
                     return true;
                 case EventCaching.AddToRoomCache:
                 case EventCaching.AddToRoomCacheGlobal:
-                    CurrentRoom._cache.Add((eventCode, 0, eventContent));
+                    CurrentRoom._cache.Add((eventCode, 0, null, eventContent));
                     break;
             }
             int local = LocalPlayer.ActorNumber;
@@ -393,10 +393,15 @@ namespace Photon.Pun
             return InRoom;
         }
 
-        public static void CleanRpcBufferIfMine(PhotonView view)
+        /// <summary>Removes the room's buffered RPCs of that view (0: every view) and method (null: every method).</summary>
+        public static bool RemoveBufferedRPCs(int viewId = 0, string methodName = null)
         {
-            if (view != null && view.IsMine) CurrentRoom?._cache.RemoveAll(e => e.code == RpcEventCode && e.viewId == view.ViewID);
+            CurrentRoom?._cache.RemoveAll(e => e.code == RpcEventCode && (viewId == 0 || e.viewId == viewId) && (methodName == null || e.method == methodName));
+            return InRoom;
         }
+
+        /// <summary>Stand-in only: the methods of the RPCs the room buffers for players who join later, oldest first.</summary>
+        public static List<string> BufferedRpcs => CurrentRoom?._cache.Where(e => e.code == RpcEventCode).Select(e => e.method).ToList();
 
         // ---------- networked objects ----------
 

@@ -94,7 +94,7 @@ namespace Photon.Pun
         {
             PhotonNetwork.CountOutgoing(parameters);
             if (target == RpcTarget.AllBuffered || target == RpcTarget.OthersBuffered || target == RpcTarget.AllBufferedViaServer)
-                PhotonNetwork.CurrentRoom?._cache.Add((PhotonNetwork.RpcEventCode, _viewId, parameters));
+                PhotonNetwork.CurrentRoom?._cache.Add((PhotonNetwork.RpcEventCode, _viewId, methodName, parameters));
             int time = PhotonNetwork.ServerTimestamp;
             switch (target)
             {

@@ -92,7 +92,7 @@ namespace Photon.Realtime
     /// <summary>A room on the local server; the local client's CurrentRoom is the server's own object.</summary>
     public class Room : RoomInfo
     {
-        internal readonly List<(byte code, int viewId, object data)> _cache = new List<(byte, int, object)>();
+        internal readonly List<(byte code, int viewId, string method, object data)> _cache = new List<(byte, int, string, object)>();
 
         public Dictionary<int, Player> Players { get; } = new Dictionary<int, Player>();
         public int MasterClientId { get; internal set; }

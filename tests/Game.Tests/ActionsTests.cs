@@ -1,5 +1,6 @@
 using System.Linq;
 using CyviRa.Settings;
+using Photon.Pun;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -132,6 +133,9 @@ public class ActionsTests : GameTest
         Assert.True(Hud<GameObject>("_sabotageUI").activeSelf);
         Assert.True(TasksManager.Instance.SabotageCooldown.Running);
         Assert.True(bar.fillAmount < 0.1f);
+        // Only the cooldown is replaced in what the room keeps for players who come later; the task deal stays.
+        Assert.Contains("BroadcastTasks", PhotonNetwork.BufferedRpcs);
+        Assert.Single(PhotonNetwork.BufferedRpcs, "BroadcastSabotageCooldown");
 
         // Only one sabotage at a time: a second one, once the cooldown is over, is refused.
         Assert.True(Engine.RunUntil(() => !TasksManager.Instance.SabotageCooldown.Running, 1.5f));
