@@ -80,6 +80,7 @@ public class LeverRotator : MonoBehaviour
     /// </summary>
     public void Restart(float speed = 1)
     {
+        StopAllCoroutines();
         StartCoroutine(RestartRoutine(speed));
     }
 
@@ -89,6 +90,7 @@ public class LeverRotator : MonoBehaviour
     /// </summary>
     public void AutoRotate(float speed)
     {
+        StopAllCoroutines();
         StartCoroutine(AutoRotateRoutine(speed));
     }
 

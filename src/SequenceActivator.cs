@@ -15,6 +15,7 @@ public class SequenceActivator : MonoBehaviour
         yield return null;
 
         // Only children active right now are hidden and queued; inactive ones stay hidden.
+        _activables.Clear();
         for (int i = 0; i < transform.childCount; i++)
         {
             if (transform.GetChild(i).gameObject.activeSelf)

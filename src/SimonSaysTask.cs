@@ -103,6 +103,8 @@ public class SimonSaysTask : BaseTask
                 _progressIndicators[_currentLevel].SimonIndicator.SetActive(true);
                 _currentLevel++;
                 if (_currentLevel >= _progressIndicators.Length) {
+                    // Done: a later opening after a reset plays a new sequence.
+                    _orderGenerated = false;
                     Complete();
                     CommandOpen(false, true);
                 } else {
@@ -133,6 +135,7 @@ public class SimonSaysTask : BaseTask
     }
 
     void GenerateOrder() {
+        _orderGenerated = true;
         _currentLevel = 0;
         _order.Clear();
         for (int i = 0; i < _progressIndicators.Length; i++) {

@@ -548,7 +548,8 @@ public class TaskList : MonoBehaviour, IPunObservable
         // Each completion counts once toward the crew win, and replaced tasks count too.
         CompletedTasksCount++;
 
-        if (LevelManager.Instance.GameMode == LevelManager.gameMode.Multiplayer)
+        // Offline too, a finished task is replaced while the deck has tasks left; only the end differs.
+        if (LevelManager.Instance.GameMode == LevelManager.gameMode.Multiplayer || CompletedTasksCount < TaskCount)
         {
             if (CompletedTasksCount >= TaskCount)
             {
@@ -575,7 +576,7 @@ public class TaskList : MonoBehaviour, IPunObservable
                     if (_miniMapIcon)
                     {
                         MiniMapIcons.Remove(_miniMapIcon);
-                        Destroy(_miniMapIcon);
+                        Destroy(_miniMapIcon.gameObject);
                     }
 
                     // Drawn while the finished task is still listed, so it can't be its own

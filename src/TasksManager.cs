@@ -591,6 +591,7 @@ public class TasksManager : MonoBehaviour, IPunObservable
         if (LevelManager.Instance.GameMode == LevelManager.gameMode.Singleplayer)
         {
             LevelManager.Instance.EndGame.ShowCursor(false);
+            ConfirmCloseTask(false, true);
         }
         else
         {
@@ -632,6 +633,7 @@ public class TasksManager : MonoBehaviour, IPunObservable
         {
             if (!NetworkManager.Instance.GetPlayerById(openedBy))
             {
+                NetworkManager.Instance.RoomSettings.OpenedTasks.Get().Remove((int) taskId);
                 CloseTask(false,playerId);
             }
             else if (NetworkManager.Instance.GetPlayerById(openedBy).Dead)
@@ -688,13 +690,11 @@ public class TasksManager : MonoBehaviour, IPunObservable
         }
         
         byte openedBy;
-        if (NetworkManager.Instance.RoomSettings.OpenedTasks.Get().TryGetValue((int) taskId, out openedBy))
+        if (!NetworkManager.Instance.RoomSettings.OpenedTasks.Get().TryGetValue((int) taskId, out openedBy)
+            || openedBy != playerId || openedBy != info.Sender.ActorNumber)
         {
-            if (openedBy != playerId)
-            {
-                Debug.Log("Task not opened by this player");
-                return;
-            }
+            Debug.Log("Task not opened by this player");
+            return;
         }
         
         //Accepted asking client as the task is already opened
@@ -711,8 +711,9 @@ public class TasksManager : MonoBehaviour, IPunObservable
             CloseTaskFinal(task, false, playerId);
         }
 
-        //Confirm only to the asking client
-        _view.RPC("ConfirmCloseTaskClient", info.Sender, taskId, completed, playerId);
+        //Confirm only to the asking client; a completion reaches it below unless it is this master
+        if (!completed || info.Sender.IsLocal)
+            _view.RPC("ConfirmCloseTaskClient", info.Sender, taskId, completed, playerId);
         
         if (completed)
         {
@@ -754,7 +755,9 @@ public class TasksManager : MonoBehaviour, IPunObservable
         }
         else
         {
-            LevelManager.Instance.OnPlayerSpawned += p => StartCoroutine(CompleteDelay());
+            System.Action<GameObject> onSpawn = null;
+            onSpawn = p => { LevelManager.Instance.OnPlayerSpawned -= onSpawn; StartCoroutine(CompleteDelay()); };
+            LevelManager.Instance.OnPlayerSpawned += onSpawn;
 
             IEnumerator CompleteDelay()
             {

@@ -250,7 +250,8 @@ public class ComponentsTests : GameTest
         Transform pivot = Scenes.Obj("Pivot", go.transform).transform, handle = Scenes.Obj("Handle", go.transform).transform;
         go.AddComponent<ObjectScaler>().Set("_pivot", pivot).Scale(3f);
         Assert.Equal(new Vector3(1f, 2f, 1f), pivot.localScale);
-        go.AddComponent<LeverRotator>().Set("_pivot", handle).Set("_maxAngle", 60f).AutoRotate(1f);
+        var lever = go.AddComponent<LeverRotator>().Set("_pivot", handle).Set("_maxAngle", 60f);
+        lever.AutoRotate(1f);
         var spinner = go.AddComponent<SpinningUI>().Set("_target", go.transform).Set("_speed", 90f);
         float stopped = 0;
         Ev<floatEvent>(spinner, "_onStop").AddListener(v => stopped = v);
@@ -262,6 +263,14 @@ public class ComponentsTests : GameTest
         spinner.Run(false);
         Assert.InRange(stopped, 88f, 92f);
         Assert.Equal(new Vector2(-50f, 0f), panel.anchoredPosition);
+
+        // Sent back while still turning up, the lever turns back down alone.
+        lever.SetValue(0.5f);
+        lever.AutoRotate(1f);
+        Engine.Step();
+        lever.Restart(1f);
+        Engine.RunSeconds(1f);
+        Assert.Equal(Quaternion.identity, handle.localRotation);
 
         var target = Put<Transform>("Target", 3f, 0f, 4f);
         var stretched = Scenes.Add<PivotFollow>("Stretched").Set("_target", target).Set("_scaleMultiplier", 0.5f);

@@ -14,10 +14,11 @@ public class TasksTests : GameTest
     private static TaskList List => TaskList.Instance;
     private static TasksManager Manager => TasksManager.Instance;
 
-    private static void StartMatch()
+    private static void StartMatch(int taskCount = 0)
     {
         LevelManager.SelectedLevel = 1;
         SceneManager.LoadScene(Scenes.Game);
+        if (taskCount > 0) List.TaskCount = taskCount; // as the scene would hold it, before the list deals
         Assert.True(Engine.RunUntil(() => LevelManager.Instance.Player, 2f));
         Engine.Step();
     }
@@ -75,20 +76,9 @@ public class TasksTests : GameTest
                 Drag(Control(task, "Cable1"), Control(task, "Socket1").position);
                 break;
             case SimonSaysTask _:
-                var steps = new[] { Control(task, "Step0").gameObject, Control(task, "Step1").gameObject };
                 for (int level = 1; level <= 2; level++)
                 {
-                    // Watch the steps light up, then press the same buttons.
-                    var shown = new List<int>();
-                    int lit = -1;
-                    Assert.True(Engine.RunUntil(() =>
-                    {
-                        int on = Array.FindIndex(steps, s => s.activeSelf);
-                        if (on >= 0 && lit < 0) shown.Add(on);
-                        lit = on;
-                        return shown.Count == level && on < 0;
-                    }, 5f));
-                    foreach (int id in shown) Click(Control(task, "Button" + id));
+                    foreach (int id in Watch(task, level)) Click(Control(task, "Button" + id));
                 }
                 break;
             case CalibrateDistributorTask _:
@@ -120,6 +110,22 @@ public class TasksTests : GameTest
                 Click(Control(task, "Download"));
                 break;
         }
+    }
+
+    /// <summary>Watches the reactor's steps light up until the given number have been shown.</summary>
+    private static List<int> Watch(BaseTask task, int count)
+    {
+        var steps = new[] { Control(task, "Step0").gameObject, Control(task, "Step1").gameObject };
+        var shown = new List<int>();
+        int lit = -1;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            int on = Array.FindIndex(steps, s => s.activeSelf);
+            if (on >= 0 && lit < 0) shown.Add(on);
+            lit = on;
+            return shown.Count == count && on < 0;
+        }, 5f));
+        return shown;
     }
 
     [Fact] // Job 28
@@ -203,6 +209,21 @@ public class TasksTests : GameTest
         Assert.True(EasySettingsProvider<ShopSettings>.Instance.LoadPlayerMoney() > money);
     }
 
+    [Fact] // Jobs 28 and 30: a single-player list with one task more than it shows at once
+    public void AFinishedTaskIsReplacedUntilTheWholeListIsDone()
+    {
+        StartMatch(taskCount: 10);
+        StopBots();
+        while (List.ChosenTasks.FirstOrDefault(t => t.CompletionStatus == BaseTask.completionStatus.Idle) is BaseTask task)
+        {
+            Open(task);
+            Solve(task);
+            Assert.True(Engine.RunUntil(() => !Manager.CurrentTask, 3f), task.Name);
+        }
+        Assert.Equal(10, List.GetCompletedTasks);
+        Assert.True(Engine.RunUntil(() => LevelManager.Instance.GameOver, 1f));
+    }
+
     [Fact] // Jobs 28 and 30: a room with more tasks than the list holds
     public void NetworkMatch_AFinishedTaskIsReplacedByAnotherAndCountsOnce()
     {
@@ -230,6 +251,7 @@ public class TasksTests : GameTest
     public void AWrongMoveStartsTheMiniGameOver_AFinishedTaskDoesNotOpenAgain()
     {
         StartMatch();
+        StopBots();
         var calibrate = UnityEngine.Object.FindObjectOfType<CalibrateDistributorTask>();
         Open(calibrate);
         var dial = Control(calibrate, "Dial").GetComponent<SpinningUI>();
@@ -239,6 +261,18 @@ public class TasksTests : GameTest
         Engine.Step();
         Assert.NotEqual(needle, Control(calibrate, "Dial/Needle").rotation); // missed: spinning again
         Assert.Same(calibrate, Manager.CurrentTask);
+        Input.PressKey(KeyCode.Escape);
+        Engine.Step();
+
+        // Closed after its first level, the reactor replays the same steps, one more, when opened again.
+        var simon = UnityEngine.Object.FindObjectOfType<SimonSaysTask>();
+        Open(simon);
+        int first = Watch(simon, 1)[0];
+        Click(Control(simon, "Button" + first));
+        Input.PressKey(KeyCode.Escape);
+        Engine.Step();
+        Open(simon);
+        Assert.Equal(first, Watch(simon, 2)[0]);
         Input.PressKey(KeyCode.Escape);
         Engine.Step();
 
