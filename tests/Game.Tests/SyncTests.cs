@@ -8,7 +8,7 @@ using Xunit;
 public class SyncTests : GameTest
 {
     [Fact] // Jobs 21 and 22
-    public void RemoteCopy_StaysWhereItsOwnerSpawned_FollowsTheMovementEvents_SnapsOnEvent12_AndTheOwnerIsKeptAboveTheLevel()
+    public void RemoteCopy_StaysWhereItsOwnerSpawned_FollowsTheMovementEvents_SnapsOnEvent12_AndTheOwnerIsKeptAboveTheLevel_FarOutToo()
     {
         EnterLobby();
         NetworkedPlayer local = NetworkManager.Instance.LocalPlayer;
@@ -43,6 +43,11 @@ public class SyncTests : GameTest
         local.Locomotion.SetPosition(new Vector3(0f, -5f, 0f));
         Engine.Step(2);
         Assert.True(local.transform.position.y > -0.1f);
+
+        // A spot far out, within the world's bounds (to -1000), reaches the copy as it is.
+        local.SetPosition(new Vector3(-600f, 0f, -400f));
+        Relay(copy, 250); // sent to every 4 s from this far
+        Assert.True(Mathf.Abs(copy.transform.position.x + 600f) < 0.05f && Mathf.Abs(copy.transform.position.z + 400f) < 0.05f);
     }
 
     private static void Relay(NetworkedPlayer copy, int frames)

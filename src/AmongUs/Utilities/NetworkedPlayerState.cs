@@ -61,7 +61,7 @@ namespace AmongUs.Utilities
 
         private static void Write(ref NetworkedPlayerState state, ref BinaryWriter writer)
         {
-            // Each axis is stored in centimetres offset by 32768 in its own 16-bit slot, so
+            // Each axis is stored in centimetres offset by 1048576 in its own 21-bit slot, so
             // Velocity is packed exactly like Position.
             writer.Write(encodeVector3ToULong(state.Position));
             writer.Write(encodeVector3ToULong(state.Velocity));
@@ -150,25 +150,25 @@ namespace AmongUs.Utilities
 
         private static ulong encodeVector3ToULong(Vector3 v)
         {
-            // Example: x = 1.5 gives RoundToInt(150) + 32768 = 32918 in the low 16 bits.
-            ulong x = (ulong)(Mathf.RoundToInt(v.x*100f) + 32768);
-            ulong y = (ulong)(Mathf.RoundToInt(v.y*100f) + 32768);
-            ulong z = (ulong)(Mathf.RoundToInt(v.z*100f) + 32768);
+            // Example: x = 1.5 gives RoundToInt(150) + 1048576 = 1048726 in the low 21 bits.
+            ulong x = (ulong)(Mathf.RoundToInt(v.x*100f) + 1048576);
+            ulong y = (ulong)(Mathf.RoundToInt(v.y*100f) + 1048576);
+            ulong z = (ulong)(Mathf.RoundToInt(v.z*100f) + 1048576);
 
-            // Example: x=32918, y=32768, z=32768 packs as 32918 + 32768*65536 + 32768*4294967296.
-            return x + y * 65536ul + z * 4294967296ul;
+            // Example: x=1048726, y=1048576, z=1048576 packs as 1048726 + 1048576*2^21 + 1048576*2^42.
+            return x + y * 2097152ul + z * 4398046511104ul;
         }
 
         private static Vector3 decodeVector3FromULong(ulong i)
         {
-            // Division by 2^32 recovers the z slot; the next lines peel off y and then x.
-            var z = i / 4294967296ul;
-            var y = (i - z * 4294967296ul) / 65536ul;
-            var x = i - y * 65536ul - z * 4294967296ul;
+            // Division by 2^42 recovers the z slot; the next lines peel off y and then x.
+            var z = i / 4398046511104ul;
+            var y = (i - z * 4398046511104ul) / 2097152ul;
+            var x = i - y * 2097152ul - z * 4398046511104ul;
 
-            // Subtracting 32768 and dividing by 100 reverses the encoding, so precision is 0.01
+            // Subtracting 1048576 and dividing by 100 reverses the encoding, so precision is 0.01
             // per axis.
-            return new Vector3(((float)(int)x - 32768) / 100f,((float)(int)y - 32768) / 100f,((float)(int)z-32768)/100f);
+            return new Vector3(((float)(int)x - 1048576) / 100f,((float)(int)y - 1048576) / 100f,((float)(int)z-1048576)/100f);
         }
 
         /// <summary>
