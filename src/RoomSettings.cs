@@ -79,8 +79,8 @@ public class RoomSettings
         public T Get()
         {
             // Non-master clients read the room properties directly, so they see only what the
-            // master has saved.
-            if (!PhotonNetwork.IsMasterClient) return Fetch();
+            // master has saved; pre-settings live only in the local table.
+            if (!_preSettings && !PhotonNetwork.IsMasterClient) return Fetch();
             else return (T)_table[_key];
         }
         public T Fetch()
@@ -350,21 +350,17 @@ public class RoomSettings
 
     void UpdateMaxPlayers(byte amount)
     {
-        // In pre-settings mode the argument itself, capped at the real player limit, is stored
-        // rather than the crew plus impostor sum.
-        if (_preSettings)
-        {
-            if (amount > _maxRealPlayers)
-                amount = _maxRealPlayers;
-
-            _preSettingsMaxPlayer = amount;
-            return;
-        }
-
         // Example: 4 crewmates + 2 impostors with a limit of 5 sets MaxPlayers to 5.
         amount = (byte)(_totalCrewmates.Get() + _totalImpostors.Get());
         if (amount > _maxRealPlayers)
             amount = _maxRealPlayers;
+
+        // In pre-settings mode the capped sum is only stored.
+        if (_preSettings)
+        {
+            _preSettingsMaxPlayer = amount;
+            return;
+        }
 
         PhotonNetwork.CurrentRoom.MaxPlayers = amount;
     }

@@ -10,7 +10,7 @@ using Xunit;
 public class LobbyTests : GameTest
 {
     [Fact] // Job 18
-    public void HostEditsSettings_SavedToTheRoom_WithinTheConstraints()
+    public void HostEditsSettings_SavedToTheRoom_WithinTheConstraints_KeptWhenTheSceneReloads()
     {
         EnterLobby();
         Click("OpenSettings");
@@ -32,6 +32,13 @@ public class LobbyTests : GameTest
         Click("Private");
         Assert.False(room.IsVisible);
         Assert.Empty(PhotonNetwork.LobbyRooms);
+
+        // The room scene loading again keeps the host's settings.
+        PhotonNetwork.LoadLevel(Scenes.Lobby);
+        Engine.Step(3);
+        Assert.Equal((byte)1, room.CustomProperties["TC"]);
+        Assert.Equal((byte)1, room.CustomProperties["IB"]);
+        Assert.Equal(1, Find<Slider>("totalCrewmates").value);
     }
 
     [Fact] // Job 19

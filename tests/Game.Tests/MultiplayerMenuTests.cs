@@ -105,6 +105,7 @@ public class MultiplayerMenuTests : GameTest
             Click("CreateRoom");
             Engine.Step(2);
             Find<Slider>("totalTasks").value = tasks;
+            Assert.Equal(3, RoomSettingsUI._preSettings.PreSettingsMaxPlayer); // 1 impostor + 2 crewmates
 
             Click("Confirm");
             Assert.True(Engine.RunUntil(InLobbyScene, 2));
