@@ -127,7 +127,7 @@ public class MultiplayerMenu : MonoBehaviourPunCallbacks
     {
         if (!_regionsDropdown) { return; }
 
-        _regions = NetworkManager.Instance.BalancingClient.RegionHandler.EnabledRegions;
+        _regions = NetworkManager.Instance.BalancingClient.RegionHandler.EnabledRegions.FindAll(r => r.WasPinged);
         // Regions are listed fastest first.
         _regions.Sort(SortByPing);
 
@@ -141,8 +141,8 @@ public class MultiplayerMenu : MonoBehaviourPunCallbacks
         }
         for (int i = 0; i < _regions.Count; i++)
         {
-            // Regions not yet pinged are left out, so dropdown indexes can differ from list
-            // indexes when some are skipped.
+            // Regions not yet pinged were left out of the list above, so dropdown indexes match
+            // list indexes.
             if (_regions[i].WasPinged)
             {
                 string optionName = string.Format("{0} <size=23><color=#ffa500ff>{1}</color></size>", _regions[i].Code, _regions[i].Ping);

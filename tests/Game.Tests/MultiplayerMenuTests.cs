@@ -78,7 +78,7 @@ public class MultiplayerMenuTests : GameTest
     }
 
     [Fact] // Job 15, and the saved region used when going online again
-    public void SelectRegion_ConnectsThereShowsItsPing_AndIsUsedNextTime()
+    public void SelectRegion_ConnectsThereShowsItsPing_AndIsUsedNextTime_UnpingedRegionsLeftOut()
     {
         GoOnline();
         var regions = Find<TMP_Dropdown>("Regions");
@@ -94,6 +94,16 @@ public class MultiplayerMenuTests : GameTest
         Assert.Equal("us", Text("Region"));
         Assert.True(Engine.RunUntil(() => Find<TMP_Dropdown>("Regions").options.Count == 3, 1));
         Assert.Equal(1, Find<TMP_Dropdown>("Regions").value);
+
+        // A region that has not answered its ping is left out of the list; a pick goes to the region chosen.
+        var eu = NetworkManager.Instance.BalancingClient.RegionHandler.EnabledRegions.First(r => r.Code == "eu");
+        typeof(Photon.Realtime.Region).GetProperty("WasPinged").SetValue(eu, false);
+        OpenMultiplayerMenu();
+        regions = Find<TMP_Dropdown>("Regions");
+        Assert.True(Engine.RunUntil(() => regions.options.Count == 2, 1));
+        regions.value = 1; // us, asia
+        Engine.Step(2);
+        Assert.Equal("asia", PlayerPrefs.GetString(RegionKey));
     }
 
     [Fact] // Job 16, again after leaving a room
