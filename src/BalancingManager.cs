@@ -78,4 +78,10 @@ public class BalancingManager : MonoBehaviourPunCallbacks
         // The client only sends and receives when Service is called, so this must run every frame.
         _balancingClient.Service();
     }
+
+    private void OnDestroy()
+    {
+        _balancingClient.RemoveCallbackTarget(this);
+        _balancingClient.Disconnect();
+    }
 }

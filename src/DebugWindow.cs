@@ -292,12 +292,12 @@ public class DebugWindow : MonoBehaviour
     private void NetworkStatsGUI()
     {
         // Stats collection is switched off whenever the panel is hidden. The timer is set to 1 so
-        // the first per-second sample comes one second after reopening. _lastOutgoingCount is not
-        // reset here.
+        // the first per-second sample comes one second after reopening, counted from the total
+        // kept while hidden. _lastOutgoingCount is not reset here.
         if (!_networkStatsCointainer.gameObject.activeInHierarchy) 
         {
             _countTimer = 1;
-            _lastMessageCount = 0;
+            _lastMessageCount = PhotonNetwork.NetworkingClient.LoadBalancingPeer.TrafficStatsGameLevel?.TotalMessageCount ?? 0;
             PhotonNetwork.NetworkingClient.LoadBalancingPeer.TrafficStatsEnabled = false;
             return; 
         }

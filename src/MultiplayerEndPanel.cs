@@ -128,6 +128,7 @@ public class MultiplayerEndPanel : MonoBehaviour
         {
             var impostor = impostors[0].InstantiateAvatar();
             impostor.transform.SetPositionAndRotation(_mvpImpostorPosition.position + Vector3.up * impostors[0].AvatarVerticalOffset, _mvpImpostorPosition.rotation);
+            if (impostors[0].Dead) { impostor.GetComponentInChildren<PlayerSkinner>().SetMaterial(EasySettingsProvider<MainSettings>.Instance.PreviewGhostMaterial); }
             _mvpImpostorScore.text = impostors[0].Stats.GetScore().ToString();
         }
         else

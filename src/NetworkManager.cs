@@ -275,7 +275,7 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
     public void RemovePlayer(NetworkedPlayer player)
     {
         _playerInstances.Remove(player);
-        _playersCollection.Remove(player.GetComponent<PhotonView>().OwnerActorNr);
+        _playersCollection.Remove(player.Id);
         if (player)
         {
             player.OnDeath -= PlayerDeath;

@@ -364,6 +364,9 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
 
     private void OnDestroy()
     {
+        NetworkManager.Instance.OnHostMigration -= OnHostMigration;
+        if (TasksManager.Instance) TasksManager.Instance.OnOpenTaskConfirmationReceive -= OnTaskConfirmationReceived;
+
         // During game over, the death callback, the unregistering and the avatar cleanup are all
         // skipped.
         if (LevelManager.Instance.GameOver) return;
@@ -372,8 +375,6 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
         NetworkManager.Instance?.RemovePlayer(this);
 
         if (_avatar) Destroy(_avatar.gameObject);
-
-        NetworkManager.Instance.OnHostMigration -= OnHostMigration;
     }
 
     public CharacterAvatar InstantiateAvatar()
@@ -659,7 +660,7 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
         if (_dead)
         {
             // A dead player's avatar is shown only when the local player is also dead.
-            _avatar.gameObject.SetActive(NetworkManager.Instance.LocalPlayer.Dead);
+            _avatar.gameObject.SetActive(NetworkManager.Instance.LocalPlayer && NetworkManager.Instance.LocalPlayer.Dead);
             return;
         }
         else
@@ -668,7 +669,7 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
             {
                 // Hidden or invisible crewmates are hidden only from impostors. Other crewmates
                 // still see them.
-                if (NetworkManager.Instance.LocalPlayer.Type == playerType.Imposter)
+                if (NetworkManager.Instance.LocalPlayer && NetworkManager.Instance.LocalPlayer.Type == playerType.Imposter)
                 {
                     _avatar.gameObject.SetActive(false);
                     return;
@@ -1133,11 +1134,14 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
         else //Called on spawn, used for remote spectators joined during a game.
         {
             // Without a local player yet, the handler is deferred until a player spawns and then
-            // runs again. The subscription is never removed.
-            LevelManager.Instance.OnPlayerSpawned += (GameObject player) =>
+            // runs again once, if this player still exists.
+            Action<GameObject> onSpawned = null;
+            onSpawned = (GameObject player) =>
             {
-                GhostState();
+                LevelManager.Instance.OnPlayerSpawned -= onSpawned;
+                if (this) GhostState();
             };
+            LevelManager.Instance.OnPlayerSpawned += onSpawned;
         }
     }
 
@@ -1307,7 +1311,7 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
         if (!IsLocalPlayer) _avatar.transform.position = _avatarPosition + Vector3.up * _avatarVerticalOffset;
 
         //Set avatar rotation (this -> networked rotation -> avatar rotation)
-        _avatar.transform.rotation = _view.IsMine ? transform.rotation : Quaternion.Lerp(_avatar.transform.rotation, transform.rotation, _avatarRotationSpeed * Time.deltaTime);
+        _avatar.transform.rotation = _view.IsMine ? transform.rotation : Quaternion.RotateTowards(_avatar.transform.rotation, transform.rotation, _avatarRotationSpeed * Time.deltaTime);
     }
 
     /// <summary>

@@ -153,6 +153,13 @@ namespace UnityEngine
 
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 
+        /// <summary>Turns from towards to by at most maxDegreesDelta (along a normalized lerp, not a slerp).</summary>
+        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
+        {
+            float angle = Angle(from, to);
+            return angle == 0f ? to : LerpUnclamped(from, to, Mathf.Min(1f, maxDegreesDelta / angle));
+        }
+
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             if (Dot(a, b) < 0f)
