@@ -361,9 +361,9 @@ public class RoomSettingsUI : MonoBehaviour
 		slider.wholeNumbers = true;
 		slider.minValue = range.Min;
 		slider.maxValue = range.Max;
-		// Uses the range default in main-menu mode, otherwise the existing property value (the
-		// pending settings once copied in, else the room's own).
-		slider.value = _mainMenuMode ? range.Default : roomProperty.Get();
+		// Uses the range default in main-menu mode or when a room without pending settings holds
+		// none of its own yet, otherwise the existing property value.
+		slider.value = (_mainMenuMode || (_preSettings == null && !NetworkManager.Instance.RoomSettings.CustomSettings.Get())) ? range.Default : roomProperty.Get();
 
 		sliderDelegate del = new sliderDelegate(
 			(float x) =>
@@ -379,7 +379,7 @@ public class RoomSettingsUI : MonoBehaviour
 
 		// Invokes the handler once so the property, save flag and constraints match the initial
 		// slider value.
-		del(_mainMenuMode ? range.Default : roomProperty.Get());
+		del((_mainMenuMode || (_preSettings == null && !NetworkManager.Instance.RoomSettings.CustomSettings.Get())) ? range.Default : roomProperty.Get());
 	}
 
 	/// <summary>
