@@ -20,8 +20,8 @@ public class Advance_bl_MiniMapItem : bl_MiniMapItem
     private void Init()
     {
         // Guards against adding a second EventTrigger and a second attachable copy when several
-        // click events are added.
-        if (_init) return;
+        // click events are added, and waits for the icon when it is not made yet.
+        if (_init || !iconItem) return;
 
         _init = true;
         _trigger = iconItem.gameObject.AddComponent<EventTrigger>();

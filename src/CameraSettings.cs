@@ -115,8 +115,9 @@ public class CameraSettings : MonoBehaviour {
 			return;
 		}
 		// Unbinding after each render keeps the camera's pixel size reporting the screen, which
-		// the resize check relies on.
+		// the resize check relies on; the reduced texture is then copied to the screen.
 		_camera.targetTexture = null;
+		Graphics.Blit(_renderTexture, null as RenderTexture);
         _width = _camera.pixelWidth;
         _height = _camera.pixelHeight;
 	}

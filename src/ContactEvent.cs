@@ -110,6 +110,9 @@ public class ContactEvent : MonoBehaviour
             return;
         }
 
+        // A contact destroyed inside the trigger gets no exit call, so it is dropped here.
+        _contacts.RemoveAll(contact => !contact);
+
         // Auto snap pins every held contact to this object's position each physics step.
         if (_autoSnap && _contacts.Count > 0)
         {

@@ -154,8 +154,8 @@ public class ExpPopup : MonoBehaviour
 
     private void OnDoubleRewards(params LevelManager.LevelUpInfo[] levelUps)
     {
-        // Existing entries are only dropped from the list, not destroyed, so the rebuilt list
-        // starts empty while old objects stay in the hierarchy.
+        // Existing entries are destroyed before the list is rebuilt from the doubled rewards.
+        foreach (ExpPopupReward itemReward in _itemRewards) { Destroy(itemReward.gameObject); }
         _itemRewards.Clear();
         _onDoubleRewards.Invoke();
         AddRewards(levelUps);

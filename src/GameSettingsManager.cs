@@ -91,15 +91,15 @@ using UnityEngine.SceneManagement;
                 // Cameras that render to a texture are skipped.
                 if (!_allCameras[i].targetTexture)
                 {
+                    // A camera that persists across loads keeps the component an earlier fetch added.
+                    CameraSettings settings = _allCameras[i].GetComponent<CameraSettings>();
                     if (_cameraTags.Length > 0)
                     {
                         for (int j = 0; j < _cameraTags.Length; j++)
                         {
                             if (_allCameras[i].CompareTag(_cameraTags[j]))
                             {
-                                // A new component is added on every fetch, so a camera that
-                                // persists across loads collects one per scene load.
-                                _cameraSettingsList.Add(_allCameras[i].gameObject.AddComponent<CameraSettings>());
+                                _cameraSettingsList.Add(settings ? settings : _allCameras[i].gameObject.AddComponent<CameraSettings>());
                                 // break prevents adding twice when a camera matches more than one
                                 // tag.
                                 break;
@@ -107,7 +107,7 @@ using UnityEngine.SceneManagement;
                         }
                     }
                     else
-                        _cameraSettingsList.Add(_allCameras[i].gameObject.AddComponent<CameraSettings>());
+                        _cameraSettingsList.Add(settings ? settings : _allCameras[i].gameObject.AddComponent<CameraSettings>());
 
                 }
             }
@@ -166,8 +166,8 @@ using UnityEngine.SceneManagement;
         {
             get
             {
-                // When nothing is saved, the default is 30, used as an index into _fpsSettings.
-                return PlayerPrefs.GetInt(FPS_PATH, 30);
+                // When nothing is saved, the default index is 0, the first FPS option.
+                return PlayerPrefs.GetInt(FPS_PATH, 0);
             }
             set
             {
@@ -216,9 +216,9 @@ using UnityEngine.SceneManagement;
                 // The saved value is an index; it must be within _resolutionSettings, or this
                 // throws.
                 _cameraSettings[i].SetResolution(_resolutionSettings[PlayerPrefs.GetInt(RESOLUTION_PATH, 1)].Value);
-                // The unset default 30 requires at least 31 FPS entries; the saved index must be
-                // within _fpsSettings.
-                _cameraSettings[i].SetFrameRate(_fpsSettings[PlayerPrefs.GetInt(FPS_PATH, 30)].Value);
+                // The unset default is the first FPS entry; the saved index must be within
+                // _fpsSettings.
+                _cameraSettings[i].SetFrameRate(_fpsSettings[PlayerPrefs.GetInt(FPS_PATH, 0)].Value);
             }
         }
         #endregion

@@ -23,15 +23,14 @@ public class LookDirection : MonoBehaviour
         // so tiny moves are not treated as zero.
         forward = Vector3.ProjectOnPlane(forward, -transform.right) * 1000;
 
-        // The previous position is updated only while the object is still, so the heading comes
-        // from the total move since it last stopped.
+        // The previous position is updated every frame, so the heading comes from the move since
+        // the last frame.
         if (!Mathf.Approximately(forward.sqrMagnitude, 0))
         {
             Quaternion rot = Quaternion.LookRotation(forward);
 
             transform.rotation = rot;
         }
-        else
-            _previousPosition = transform.position;
+        _previousPosition = transform.position;
     }
 }

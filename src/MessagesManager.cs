@@ -71,23 +71,25 @@ public class MessagesManager : MonoBehaviour
 
     private void OnAccept()
     {
-        // Both callbacks are cleared after either button so a later message never fires a stale
-        // action.
-        _onAccept?.Invoke();
+        // Both callbacks are cleared and the pop-up hidden before the callback runs, so a later
+        // message never fires a stale action and one the callback shows stays up.
+        Action onAccept = _onAccept;
 
         _onAccept = null;
         _onCancel = null;
 
         _messageContainer.SetActive(false);
+        onAccept?.Invoke();
     }
 
     private void OnCancel()
     {
-        _onCancel?.Invoke();
+        Action onCancel = _onCancel;
 
         _onAccept = null;
         _onCancel = null;
 
         _messageContainer.SetActive(false);
+        onCancel?.Invoke();
     }
 }

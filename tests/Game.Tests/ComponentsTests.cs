@@ -275,6 +275,9 @@ public class ComponentsTests : GameTest
         Assert.Equal(2.5f, stretched.transform.localScale.z, 4);
         Assert.True(Vector3.Angle(target.position, stretched.transform.forward) < 0.1f);
         Assert.True(Vector3.Angle(new Vector3(0f, 1f, 1f), head.transform.forward) < 0.1f);
+        head.transform.position += new Vector3(0f, 0f, 0.1f); // turning without a stop: it faces the new way
+        Engine.Step();
+        Assert.True(Vector3.Angle(Vector3.forward, head.transform.forward) < 0.1f);
 
         var follower = Scenes.Add<PlayerFollower>("Follower");
         follower.SnapToPlayer();
@@ -329,13 +332,14 @@ public class ComponentsTests : GameTest
         TextMeshProUGUI text = Scenes.Label("Text", box.transform);
         messages.AddComponent<MessagesManager>().Set("_messageContainer", box).Set("_messageText", text).Set("_okButton", ok).Set("_cancelButton", cancel);
         messages.SetActive(true);
-        MessagesManager.Instance.ShowMessage("Room is full", () => _log.Add("ok"), () => _log.Add("cancel"));
+        MessagesManager.Instance.ShowMessage("Room is full", () => _log.Add("ok"), () => MessagesManager.Instance.ShowMessage("No connection", () => _log.Add("retry")));
         Assert.Equal("Room is full", text.text);
-        Engine.Click(cancel.gameObject);
-        MessagesManager.Instance.ShowMessage("No connection");
+        Engine.Click(cancel.gameObject); // the cancel callback shows a follow-up message
+        Assert.True(box.activeSelf);
+        Assert.Equal("No connection", text.text);
         Assert.False(cancel.gameObject.activeSelf);
         Engine.Click(ok.gameObject);
         Assert.False(box.activeSelf);
-        Assert.Equal(new[] { "cancel" }, _log);
+        Assert.Equal(new[] { "retry" }, _log);
     }
 }

@@ -34,6 +34,7 @@ public class RewardsTests : GameTest
         Click("DoubleRewards");
         Assert.Equal(money + reward, Shop.LoadPlayerMoney());
         Assert.False(GameObject.Find("DoubleRewards"));
+        Assert.Single(Object.FindObjectsOfType<ExpPopupReward>()); // the row is rebuilt, not shown twice
 
         Restart();
         SceneManager.LoadScene(Scenes.Game);

@@ -243,6 +243,14 @@ namespace UnityEngine
         public string text { get; }
     }
 
+    public static class Graphics
+    {
+        // Draws nothing (no renderer here).
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+        }
+    }
+
     public static class RenderSettings
     {
         public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
