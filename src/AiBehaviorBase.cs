@@ -73,7 +73,7 @@ public abstract class AiBehaviorBase : ScriptableObject
         if (ai.NetworkedPlayer.Type == newOpponent.Type) return;
 
         // Does nothing when the same opponent is still being tracked.
-        if (ai.Data.Opponent && ai.Data.PreviousOpponent == ai.Data.Opponent) return;
+        if (ai.Data.Opponent && newOpponent == ai.Data.Opponent) return;
 
         if (ai.Data.Opponent && ai.Data.PreviousOpponent)
         {

@@ -30,14 +30,14 @@ public class FleeImpostorBehavior : RoamAroundBehavior
         Escape(ai);
     }
 
-    private void Escape(AiController ai)
+    private bool Escape(AiController ai)
     {
         if (!ai.NetworkedPlayer.InvisibleCooldown.Running && ai.TryRandomChance(_invisibilityChance))
         {
             ai.NetworkedPlayer.PressInvisibleInput();
             AlternateBehavior(ai);
 
-            return;
+            return true;
         }
 
         _testOpponent = ai.Data.Opponent.transform;
@@ -67,6 +67,7 @@ public class FleeImpostorBehavior : RoamAroundBehavior
         CalculatePath(ai);
 
         ai.Data.Timer.SetTime(_pathUpdateRate, true);
+        return false;
     }
 
     private int SortBySafest(Transform a, Transform b)
@@ -110,7 +111,8 @@ public class FleeImpostorBehavior : RoamAroundBehavior
             // while still in danger.
             if (ai.Data.Index >= ai.Data.PathPoints.Count || (ai.transform.position - ai.Data.PathPoints[ai.Data.PathPoints.Count - 1]).sqrMagnitude <= _refleeArriveDistance)
             {
-                Escape(ai);
+                // Going invisible switches behavior, which ends this update.
+                if (Escape(ai)) return;
             }
 
             if (!ai.NetworkedPlayer.InvisibleCooldown.Running && ai.TryRandomChance(_invisibilityChance))

@@ -21,9 +21,7 @@ public class MaterialTweaker : MonoBehaviour
     /// </summary>
     public void SetColor (Color color)
     {
-        // The color property sets the shader's main color, not the configurable
-        // _colorPropertyName.
-        _material.color = color;
+        _material.SetColor(_colorPropertyName, color);
     }
 
     /// <summary>

@@ -27,7 +27,7 @@ namespace CyviRa.ExperienceSystem
                 totalScore += rewards[i].Score;
             }
 
-            var randomValue = Random.Range(0, totalScore + 1);
+            var randomValue = Random.Range(0, totalScore);
 
             var currentScore = 0;
             for (int i = 0; i < rewards.Length; i++)
@@ -35,7 +35,7 @@ namespace CyviRa.ExperienceSystem
                 index = i;
                 currentScore += rewards[i].Score;
 
-                if (randomValue <= currentScore)
+                if (randomValue < currentScore)
                 {
                     break;
                 }
