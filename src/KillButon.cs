@@ -48,8 +48,8 @@ public class KillButon : MonoBehaviour
 
 
 
-            // Only a target to kill enables the button; firstCheck (a hiding spot in reach) alone does not.
-            EnableCanvas(networkedPlayerTarget);
+            // firstCheck alone also enables the button.
+            EnableCanvas(networkedPlayerTarget || firstCheck);
         }
     }
 }

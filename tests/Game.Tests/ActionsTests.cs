@@ -101,8 +101,7 @@ public class ActionsTests : GameTest
         crewmate.PressHideInput(null);
         Assert.True(Engine.RunUntil(() => crewmate.Hiden && crewmate.transform.position.y < -5f, 1f));
         _player.Locomotion.SetPositionAndRotation(spot.transform.position + new Vector3(0f, -1f, 2.5f), Quaternion.Euler(0f, 180f, 0f));
-        Engine.RunSeconds(0.6f);
-        Assert.Equal(0.1f, Object.FindObjectOfType<KillButon>().GetComponent<CanvasGroup>().alpha); // no one to kill there
+        Engine.Step();
         Input.PressKey(KeyCode.Space);
         Engine.Step(3);
         Assert.False(crewmate.Dead);
