@@ -720,7 +720,7 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
         object[] data = null;
         switch (photonEvent.Code)
         {
-            case 9: //New client and relative network state receive
+            case (byte)NetworkManager.NetworkEvents.NetworkPlayerState: //New client and relative network state receive
                 data = (object[])photonEvent.CustomData;
 
                 //Check Target
@@ -760,7 +760,7 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
                 //Start Moving
                 NetworkPlayerUpdateRead();
                 break;
-            case 12: //Snap to received location = Emergency override
+            case (byte)NetworkManager.NetworkEvents.BroadcastPlayerPosition: //Snap to received location = Emergency override
                 data = (object[])photonEvent.CustomData;
 
                 //Check Target
@@ -808,7 +808,7 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
 
         // A reliable snap (event 12) that receivers apply right away through
         // BroadcastPositionRecived, discarding their interpolation queue.
-        PhotonNetwork.RaiseEvent(12, new object[] { _id, pos, rot, PhotonNetwork.Time }, new RaiseEventOptions { Receivers = ReceiverGroup.Others }, SendOptions.SendReliable);
+        PhotonNetwork.RaiseEvent((byte)NetworkManager.NetworkEvents.BroadcastPlayerPosition, new object[] { _id, pos, rot, PhotonNetwork.Time }, new RaiseEventOptions { Receivers = ReceiverGroup.Others }, SendOptions.SendReliable);
         // The command is flushed now instead of waiting for the next regular send, so the snap
         // arrives quickly.
         PhotonNetwork.SendAllOutgoingCommands();
@@ -914,7 +914,7 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
                 byte[] deltasQueueData = MovementDelta.ToBytes(_syncTargets[i].DeltasQueue.ToArray());
 
                 //Ev = 9; Sync Player Network State
-                PhotonNetwork.RaiseEvent(9, new object[] { _id, deltasQueueData, _syncTargets[i].StatesQueue[0].ToBytes(), _state.ToBytes(), PhotonNetwork.Time },
+                PhotonNetwork.RaiseEvent((byte)NetworkManager.NetworkEvents.NetworkPlayerState, new object[] { _id, deltasQueueData, _syncTargets[i].StatesQueue[0].ToBytes(), _state.ToBytes(), PhotonNetwork.Time },
                     new RaiseEventOptions()
                     {
                         TargetActors = new int[] { NetworkManager.Instance.PlayerList[i].ActorNumber }
