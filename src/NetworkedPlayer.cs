@@ -884,7 +884,6 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
                 if (_syncTargets[i].StatesQueue.Count == 0) continue;
 
                 Vector3 lastPosition = _syncTargets[i].StatesQueue[0].Position;
-                _ = _syncTargets[i].StatesQueue[0].Rotation;
                 double last_timestamp = _syncTargets[i].StatesQueue[0].TimeStamp;
 
                 // Deltas are built relative to the first queued state, so the first delta is zero.
@@ -895,7 +894,6 @@ public class NetworkedPlayer : MonoBehaviour, IPunObservable, IPunInstantiateMag
                 {
                     _syncTargets[i].DeltasQueue.Add(new MovementDelta(lastPosition, _syncTargets[i].StatesQueue[j].Position, _syncTargets[i].StatesQueue[j].Rotation, last_timestamp, _syncTargets[i].StatesQueue[j].TimeStamp));
                     lastPosition = _syncTargets[i].StatesQueue[j].Position;
-                    _ = _syncTargets[i].StatesQueue[j].Rotation;
                     last_timestamp = _syncTargets[i].StatesQueue[j].TimeStamp;
                 }
 
