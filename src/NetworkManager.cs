@@ -579,9 +579,9 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
             return;
         }
 
-        NetworkedPlayer localPlayer = _playersCollection[killer];
+        NetworkedPlayer killerPlayer = _playersCollection[killer];
 
-        if (localPlayer.Type != NetworkedPlayer.playerType.Imposter)
+        if (killerPlayer.Type != NetworkedPlayer.playerType.Imposter)
         {
             return;
         }
@@ -592,7 +592,7 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
         }
 
         bool hasNoTarget = false;
-        NetworkedPlayer target = localPlayer.TestTarget(out hasNoTarget);
+        NetworkedPlayer target = killerPlayer.TestTarget(out hasNoTarget);
 
         if (!target)
         {
@@ -621,9 +621,9 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
         }
         target.Stats.SetDead(true);
 
-        localPlayer.Stats.AddScore();
+        killerPlayer.Stats.AddScore();
         target.Stats.Update();
-        localPlayer.Stats.Update();
+        killerPlayer.Stats.Update();
 
         Debug.Log("Proceding to kill player globally: " + target.Id + " invisible: " + target.IsInvisible);
 
@@ -631,8 +631,8 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
             killer,
             target.Id,
             PhotonNetwork.Time,
-            localPlayer.transform.position,
-            localPlayer.transform.eulerAngles.y,
+            killerPlayer.transform.position,
+            killerPlayer.transform.eulerAngles.y,
             target.transform.position,
         }, new RaiseEventOptions
         {
@@ -663,17 +663,17 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
     {
         Debug.Log("Received kill from server, killer: " + killer + " target:  " + target);
 
-        NetworkedPlayer localPlayer = _playersCollection[killer];
+        NetworkedPlayer killerPlayer = _playersCollection[killer];
         NetworkedPlayer targetPlayer = _playersCollection[target];
 
-        localPlayer.SetPositionRotation(killerPos, killerRot);
+        killerPlayer.SetPositionRotation(killerPos, killerRot);
         targetPlayer.SetPosition(targetPos);
 
-        localPlayer.PerformKill(targetPlayer);
-        targetPlayer.PerformDeath(localPlayer);
+        killerPlayer.PerformKill(targetPlayer);
+        targetPlayer.PerformDeath(killerPlayer);
 
-        localPlayer.AttackCooldown.Reset();
-        localPlayer.AttackCooldown.Tick((float)(timestamp - PhotonNetwork.Time));
+        killerPlayer.AttackCooldown.Reset();
+        killerPlayer.AttackCooldown.Tick((float)(timestamp - PhotonNetwork.Time));
 
         OnPlayerKilled?.Invoke(targetPlayer);
     }
