@@ -591,14 +591,14 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
             return;
         }
 
-        bool hasNoTarget = false;
-        NetworkedPlayer target = killerPlayer.TestTarget(out hasNoTarget);
+        bool hitVent = false;
+        NetworkedPlayer target = killerPlayer.TestTarget(out hitVent);
 
         if (!target)
         {
-            if (hasNoTarget)
+            if (hitVent)
             {
-                SendFailedKillResponse(hasNoTarget, killer);
+                SendFailedKillResponse(hitVent, killer);
             }
             return;
         }
@@ -608,15 +608,15 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
         }
         if (target.Type == NetworkedPlayer.playerType.Imposter)
         {
-            if (hasNoTarget)
+            if (hitVent)
             {
-                SendFailedKillResponse(hasNoTarget, killer);
+                SendFailedKillResponse(hitVent, killer);
             }
             return;
         }
-        if (!target && hasNoTarget)
+        if (!target && hitVent)
         {
-            SendFailedKillResponse(hasNoTarget, killer);
+            SendFailedKillResponse(hitVent, killer);
             return;
         }
         target.Stats.SetDead(true);
