@@ -227,9 +227,9 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
             byte hat = (byte)EasySettingsProvider<ShopSettings>.Instance.LoadPlayerHat();
 
             Transform t = LevelManager.Instance.GetSpawnPoint(spawnPoint, GetNextPlayerRole(playerId));
-            GameObject c = GetNextPlayerPrefab(playerId);
+            GameObject prefab = GetNextPlayerPrefab(playerId);
 
-            _localCharacter = PhotonNetwork.Instantiate(c.name, t.position, t.rotation, 0, new object[] { color, hat, false }).GetComponent<NetworkedPlayer>();
+            _localCharacter = PhotonNetwork.Instantiate(prefab.name, t.position, t.rotation, 0, new object[] { color, hat, false }).GetComponent<NetworkedPlayer>();
             
             _playerSpawnCallback?.Invoke(_localCharacter.gameObject);
         }
@@ -257,8 +257,8 @@ public class NetworkManager : MonoBehaviourPunCallbacks, IPunObservable, IOnEven
         Transform spawnPoint = LevelManager.Instance.GetSpawnPoint(point, role);
         GameObject prefabOfType = role == NetworkedPlayer.playerType.Crewmate ? EasySettingsProvider<MainSettings>.Instance.PlayerPrefab : EasySettingsProvider<MainSettings>.Instance.ImpostorPlayerPrefab;
         GameObject bot = PhotonNetwork.InstantiateRoomObject(prefabOfType.name, spawnPoint.position, spawnPoint.rotation, 0, new object[] { color, hat, true });
-        AiController c = bot.AddComponent<AiController>();
-        c.CopySettings(EasySettingsProvider<MainSettings>.Instance.BotPlayerPrefab.GetComponent<AiController>(), true);
+        AiController controller = bot.AddComponent<AiController>();
+        controller.CopySettings(EasySettingsProvider<MainSettings>.Instance.BotPlayerPrefab.GetComponent<AiController>(), true);
     }
     public void AddNewPlayer(NetworkedPlayer player, bool bot)
     {
