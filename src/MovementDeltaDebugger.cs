@@ -126,7 +126,7 @@ public struct MovementDelta
 
         // The length comes from the first byte, and the buffer must hold 5 bytes per entry after
         // it.
-        data = new MovementDelta[(int)bytes[0]];
+        data = new MovementDelta[bytes[0]];
         for (int i = 0; i < data.Length; i++)
             Read(ref bytes, out data[i], i * 5 + 1);
 
