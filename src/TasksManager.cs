@@ -208,7 +208,7 @@ public class TasksManager : MonoBehaviour, IPunObservable
 
     public bool PlayerOppenedTask(uint task, byte playerId)
     {
-        if (task == (uint) 0)
+        if (task == 0)
             return true;
         
         if(LevelManager.Instance.GameMode == LevelManager.gameMode.Singleplayer)
@@ -244,7 +244,7 @@ public class TasksManager : MonoBehaviour, IPunObservable
         {
             if (LevelManager.Instance.GameMode == LevelManager.gameMode.Singleplayer)
                 CloseTask(false, (byte) 0);
-            else if ((NetworkManager.Instance.RoomSettings.OpenedTasks.Get().ContainsValue((NetworkManager.Instance.LocalPlayer.Id))))
+            else if (NetworkManager.Instance.RoomSettings.OpenedTasks.Get().ContainsValue(NetworkManager.Instance.LocalPlayer.Id))
                 CloseTask(false, NetworkManager.Instance.LocalPlayer.Id);
         }
 
@@ -417,9 +417,9 @@ public class TasksManager : MonoBehaviour, IPunObservable
             }
 
 
-            _taskCamera.cullingMask = (LayerMask) (task.PlayerVisible
+            _taskCamera.cullingMask = task.PlayerVisible
                 ? EasySettingsProvider<TasksSettings>.Instance.VisiblePlayerCameraMask
-                : EasySettingsProvider<TasksSettings>.Instance.InvisiblePlayerCameraMask);
+                : EasySettingsProvider<TasksSettings>.Instance.InvisiblePlayerCameraMask;
 
             _taskCamera.gameObject.SetActive(true);
             _taskCamera.transform.SetPositionAndRotation(_currentTask.CameraPoint.position,
@@ -438,7 +438,7 @@ public class TasksManager : MonoBehaviour, IPunObservable
                 return (uint) task.Key;
         }
 
-        return (uint)0;
+        return 0;
     }
 
     public void CloseTask(bool completed)
@@ -677,10 +677,10 @@ public class TasksManager : MonoBehaviour, IPunObservable
         Debug.Log("Got request to close task (" + taskId + ") " + _taskList.GetTaskById(taskId) + " from P: " + playerId + ", completed=" + completed);
         
         //No task given, look up the one opened by the player
-        if (taskId == (uint) 0)
+        if (taskId == 0)
         {
             taskId = GetOpenedTaskByPlayer(playerId);
-            if (taskId > (uint) 0)
+            if (taskId > 0)
                 Debug.Log("Opened task is: " + taskId + " | " + _taskList.GetTaskById(taskId), _taskList.GetTaskById(taskId));
             else
             {
@@ -731,8 +731,6 @@ public class TasksManager : MonoBehaviour, IPunObservable
     [PunRPC]
     private void ConfirmCloseTaskClient(uint taskId, bool completed, byte playerId)
     {
-        var task = _taskList.GetTaskById(taskId);
-        
         ConfirmCloseTask(completed, LevelManager.Instance.LocalPlayerId == playerId);
     }
 
