@@ -543,8 +543,8 @@ public class TasksManager : MonoBehaviour, IPunObservable
         
         OnTaskClose?.Invoke();
 
-        var tasksSettings = EasySettingsProvider<SoundSettings>.Instance;
-        _tasksAudio.clip = completed ? tasksSettings.CompleteTask : localTask ? tasksSettings.CloseTask : null;
+        var soundSettings = EasySettingsProvider<SoundSettings>.Instance;
+        _tasksAudio.clip = completed ? soundSettings.CompleteTask : localTask ? soundSettings.CloseTask : null;
         _tasksAudio.Play();
     }
 
@@ -560,8 +560,8 @@ public class TasksManager : MonoBehaviour, IPunObservable
         {
             task.SetAsCompleted();
             
-            var tasksSettings = EasySettingsProvider<SoundSettings>.Instance;
-            _tasksAudio.clip = completed ? tasksSettings.CompleteTask : tasksSettings.CloseTask;
+            var soundSettings = EasySettingsProvider<SoundSettings>.Instance;
+            _tasksAudio.clip = completed ? soundSettings.CompleteTask : soundSettings.CloseTask;
             
             _tasksAudio.Play();
             task.Outline(false);
