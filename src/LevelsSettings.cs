@@ -174,7 +174,7 @@ public class LevelsSettings : EasySettingsProvider<LevelsSettings>
         }
         
         scoreLeft -= totalEnemiesPower;
-        float enemiesScore = scoreLeft;
+        float statsScore = scoreLeft;
 
         Debug.Log("Total Enemies: " + enemies.ToString() + ", total enemy score: " + totalEnemiesPower.ToString() + ", available for stats: " + scoreLeft.ToString());
 
@@ -237,7 +237,7 @@ public class LevelsSettings : EasySettingsProvider<LevelsSettings>
 
 
         //Debug
-        debugData = new DebugStats(levelScore, totalEnemiesPower, enemiesScore, speedBeforeDivision, roamBeforeDivision, waitBeforeDivision);
+        debugData = new DebugStats(levelScore, totalEnemiesPower, statsScore, speedBeforeDivision, roamBeforeDivision, waitBeforeDivision);
 
 
         return new LevelData(speed, roamRange, roamWait, enemies);
