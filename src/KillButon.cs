@@ -43,13 +43,13 @@ public class KillButon : MonoBehaviour
                 return;
             }
 
-            var firstCheck = false;
-            var networkedPlayerTarget = NetworkManager.Instance.LocalPlayer.TestTarget(out firstCheck);
+            var hitVent = false;
+            var networkedPlayerTarget = NetworkManager.Instance.LocalPlayer.TestTarget(out hitVent);
 
 
 
-            // firstCheck alone also enables the button.
-            EnableCanvas(networkedPlayerTarget || firstCheck);
+            // hitVent alone also enables the button.
+            EnableCanvas(networkedPlayerTarget || hitVent);
         }
     }
 }
