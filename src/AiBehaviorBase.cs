@@ -103,8 +103,7 @@ public abstract class AiBehaviorBase : ScriptableObject
 
         for (int i = 0; i < behaviors.Length; i++)
         {
-            // Role 0 is treated as crewmate.
-            if (behaviors[i]._role == role.All || (behaviors[i]._role == role.Crewmate && ai.Role == 0) || (behaviors[i]._role == role.Impostor && ai.Role == NetworkedPlayer.playerType.Imposter))
+            if (behaviors[i]._role == role.All || (behaviors[i]._role == role.Crewmate && ai.Role == NetworkedPlayer.playerType.Crewmate) || (behaviors[i]._role == role.Impostor && ai.Role == NetworkedPlayer.playerType.Imposter))
             {
                 if (behaviors[i].Evaluate(ai))
                     _potentialBehaviors.Add(behaviors[i]);
