@@ -134,41 +134,41 @@ public abstract class AiBehaviorBase : ScriptableObject
 
     protected void CalculatePath(AiController ai, Vector3 startingPoint)
     {
-        const int areasCount = NavMesh.AllAreas;
+        const int areaMask = NavMesh.AllAreas;
 
         // The start is snapped to the navmesh within 1 and then 2 units; if both fail, the raw
         // position is used.
-        if (NavMesh.SamplePosition(startingPoint, out NavMeshHit hit, 1f, areasCount))
+        if (NavMesh.SamplePosition(startingPoint, out NavMeshHit hit, 1f, areaMask))
         {
             startingPoint = hit.position;
         }
-        else if (NavMesh.SamplePosition(startingPoint, out hit, 2f, areasCount))
+        else if (NavMesh.SamplePosition(startingPoint, out hit, 2f, areaMask))
         {
             startingPoint = hit.position;
         }
 
         // The target is searched within 1, 3 and then 6 units before the raw point is used.
-        if (NavMesh.SamplePosition(ai.Data.Target, out hit, 1f, areasCount))
+        if (NavMesh.SamplePosition(ai.Data.Target, out hit, 1f, areaMask))
         {
-            NavMesh.CalculatePath(startingPoint, hit.position, areasCount, ai.Data.Path);
+            NavMesh.CalculatePath(startingPoint, hit.position, areaMask, ai.Data.Path);
 
             ai.Data.Index = 0;
         }
-        else if (NavMesh.SamplePosition(ai.Data.Target, out hit, 3f, areasCount))
+        else if (NavMesh.SamplePosition(ai.Data.Target, out hit, 3f, areaMask))
         {
-            NavMesh.CalculatePath(startingPoint, hit.position, areasCount, ai.Data.Path);
+            NavMesh.CalculatePath(startingPoint, hit.position, areaMask, ai.Data.Path);
 
             ai.Data.Index = 0;
         }
-        else if (NavMesh.SamplePosition(ai.Data.Target, out hit, 6f, areasCount))
+        else if (NavMesh.SamplePosition(ai.Data.Target, out hit, 6f, areaMask))
         {
-            NavMesh.CalculatePath(startingPoint, hit.position, areasCount, ai.Data.Path);
+            NavMesh.CalculatePath(startingPoint, hit.position, areaMask, ai.Data.Path);
 
             ai.Data.Index = 0;
         }
         else
         {
-            NavMesh.CalculatePath(startingPoint, ai.Data.Target, areasCount, ai.Data.Path);
+            NavMesh.CalculatePath(startingPoint, ai.Data.Target, areaMask, ai.Data.Path);
 
             ai.Data.Index = 0;
         }
