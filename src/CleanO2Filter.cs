@@ -35,9 +35,7 @@ public class CleanO2Filter : BaseTask
         // Points fall inside a unit sphere in the spawn area's local space, so the area's scale
         // sets the spawn size.
         var point = Random.insideUnitSphere;
-        var result = _spawnArea.TransformPoint(point);
-
-        return result;
+        return _spawnArea.TransformPoint(point);
     }
 
     public void CleanLitter(GameObject target) {
