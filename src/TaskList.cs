@@ -347,10 +347,10 @@ public class TaskList : MonoBehaviour, IPunObservable
         _challengeTaskMapIcon.transform.localPosition = Vector3.zero;
         _challengeTaskMapIcon.transform.localRotation = Quaternion.identity;
 
-        GameObject templateT = Instantiate(TaskTextPrefab, Container);
-        TMP_Text txt = templateT.GetComponent<TMP_Text>();
+        GameObject challengeTaskText = Instantiate(TaskTextPrefab, Container);
+        TMP_Text txt = challengeTaskText.GetComponent<TMP_Text>();
         txt.text = _chosenChallengeTask.Name;
-        _challengeTaskText = templateT;
+        _challengeTaskText = challengeTaskText;
     }
 
     void OnTasksUnlocked()
