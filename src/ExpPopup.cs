@@ -54,8 +54,8 @@ public class ExpPopup : MonoBehaviour
         _levelText?.SetText((levelUps[0].newLevel - (levelUps[0].leveledUp ? 1 : 0)).ToString(), true);
         AddRewards(levelUps);
 
-        StartCoroutine(s());
-        System.Collections.IEnumerator s()
+        StartCoroutine(SliderRoutine());
+        System.Collections.IEnumerator SliderRoutine()
         {
             if (_expSlider)
             {
