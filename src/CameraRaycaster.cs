@@ -44,8 +44,8 @@ public class CameraRaycaster : MonoBehaviour {
             // fires _onHit, in no set order.
             if (_maxHits > 1)
             {
-                var hit = Physics.RaycastNonAlloc(newRay, _collisionHits, 1000f, _layer);
-                for (int i = 0; i < hit; i++)
+                var hitCount = Physics.RaycastNonAlloc(newRay, _collisionHits, 1000f, _layer);
+                for (int i = 0; i < hitCount; i++)
                 {
                     if (string.IsNullOrEmpty(_tagFilter) || _collisionHits[i].collider.CompareTag(_tagFilter))
                     {

@@ -17,11 +17,11 @@ public class PivotFollow : MonoBehaviour
         // LookAt points the z axis at the target, so the z scale stretches along the line to it.
         transform.LookAt(_target, Vector3.up);
 
-        Vector3 s = transform.localScale;
+        Vector3 scale = transform.localScale;
 
         // Scale z is the distance times the multiplier; for example, 4 units and 0.5 give 2.
-        s.z = dir.magnitude * _scaleMultiplier;
+        scale.z = dir.magnitude * _scaleMultiplier;
 
-        transform.localScale = s;
+        transform.localScale = scale;
     }
 }

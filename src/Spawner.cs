@@ -15,14 +15,14 @@ public class Spawner : MonoBehaviour
     public void Spawn()
     {
         // Random.Range with ints excludes the upper bound, so every index is valid.
-        GameObject tmp = _spawneables[Random.Range(0, _spawneables.Length)];
+        GameObject spawneable = _spawneables[Random.Range(0, _spawneables.Length)];
         Vector3 point = _spawnPoints[Random.Range(0, _spawnPoints.Length)];
 
         // The random offset is in local space, up to _maxOffset away from the chosen point.
         point += Random.insideUnitSphere * _maxOffset;
 
         // Parented to the spawner and activated, keeping the prefab's own rotation.
-        Instantiate(tmp, transform.TransformPoint(point), tmp.transform.rotation, transform).gameObject.SetActive(true);
+        Instantiate(spawneable, transform.TransformPoint(point), spawneable.transform.rotation, transform).gameObject.SetActive(true);
     }
 
     private void OnDrawGizmosSelected()
