@@ -64,7 +64,7 @@ public class MouseDragable : MonoBehaviour, ITaskClickable {
         }
 
         float depthPos = 0;
-        float nearPlane = TasksManager.Instance.TaskCamera.transform.InverseTransformPoint(transform.position).z;
+        float cameraDepth = TasksManager.Instance.TaskCamera.transform.InverseTransformPoint(transform.position).z;
         if (_localZ) {
             depthPos = transform.localPosition.z;
         }
@@ -72,7 +72,7 @@ public class MouseDragable : MonoBehaviour, ITaskClickable {
             depthPos = 0;
         }
         // The mouse is mapped at the object's current camera depth, so it moves in its own plane.
-        Vector3 targetPos = TasksManager.Instance.TaskCamera.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, nearPlane));
+        Vector3 targetPos = TasksManager.Instance.TaskCamera.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, cameraDepth));
         transform.position = targetPos;
 
         

@@ -54,7 +54,7 @@ public class PathDragable : MonoBehaviour, ITaskClickable
 			float depthPos = 0f;
 			// Depth of the handle in camera space, used so the mouse maps onto the handle's own
 			// plane.
-			float nearPlane = TasksManager.Instance.TaskCamera.transform.InverseTransformPoint(transform.position).z;
+			float cameraDepth = TasksManager.Instance.TaskCamera.transform.InverseTransformPoint(transform.position).z;
             if (_localZ) {
                 depthPos = transform.localPosition.z;
             }
@@ -62,7 +62,7 @@ public class PathDragable : MonoBehaviour, ITaskClickable
                 depthPos = 0f;
             }
 			
-			Vector3 targetPos = TasksManager.Instance.TaskCamera.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, nearPlane));
+			Vector3 targetPos = TasksManager.Instance.TaskCamera.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, cameraDepth));
 			// Dragging follows the straight line between the path ends, not the curve used by
 			// SetValue.
 			targetPos = FindNearestPointOnLine(_path.StartPoint, _path.EndPoint, targetPos);
