@@ -27,9 +27,7 @@ public class LookDirection : MonoBehaviour
         // the last frame.
         if (!Mathf.Approximately(forward.sqrMagnitude, 0))
         {
-            Quaternion rot = Quaternion.LookRotation(forward);
-
-            transform.rotation = rot;
+            transform.rotation = Quaternion.LookRotation(forward);
         }
         _previousPosition = transform.position;
     }

@@ -42,11 +42,9 @@ public class MultiImageButton : Button {
                 break;
         }
 
-        Color color = tintColor;
-
         foreach (var graphic in graphics) {
             // The last two flags ignore time scale and apply alpha, so fades run while paused.
-            graphic.CrossFadeColor(color, instant ? 0f : this.colors.fadeDuration, true, true);
+            graphic.CrossFadeColor(tintColor, instant ? 0f : this.colors.fadeDuration, true, true);
         }
 
     }
