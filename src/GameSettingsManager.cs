@@ -69,7 +69,7 @@ using UnityEngine.SceneManagement;
         {
         }
 
-        private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             StartCoroutine(Delay());
         }
