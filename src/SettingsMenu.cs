@@ -87,25 +87,25 @@ public class SettingsMenu : MonoBehaviour
 
 		if (GameSettingsManager.Instance)
 		{
-			var resolutionOptions = new List<TMP_Dropdown.OptionData>();
+			var options = new List<TMP_Dropdown.OptionData>();
 
 			for (int i = 0; i < GameSettingsManager.Instance.ResolutionSettingsList.Length; i++)
 			{
-				resolutionOptions.Add(new TMP_Dropdown.OptionData(GameSettingsManager.Instance.ResolutionSettingsList[i].Name));
+				options.Add(new TMP_Dropdown.OptionData(GameSettingsManager.Instance.ResolutionSettingsList[i].Name));
 			}
-			_resolution.options = resolutionOptions;
+			_resolution.options = options;
 			_resolution.onValueChanged.AddListener(SetResolution);
 			// The listener is attached before the value is assigned, so restoring the saved index
 			// also runs SetResolution.
 			_resolution.value = GameSettingsManager.Instance.Resolution;
 
-			resolutionOptions = new List<TMP_Dropdown.OptionData>();
+			options = new List<TMP_Dropdown.OptionData>();
 
 			for (int i = 0; i < GameSettingsManager.Instance.FpsSettingsList.Length; i++)
 			{
-				resolutionOptions.Add(new TMP_Dropdown.OptionData(GameSettingsManager.Instance.FpsSettingsList[i].Name));
+				options.Add(new TMP_Dropdown.OptionData(GameSettingsManager.Instance.FpsSettingsList[i].Name));
 			}
-			_fps.options = resolutionOptions;
+			_fps.options = options;
 			_fps.onValueChanged.AddListener(SetFps);
 			_fps.value = GameSettingsManager.Instance.FPS;
 		}
