@@ -14,7 +14,7 @@ public class HatShopItem : ShopItem
     /// <summary>
     /// Returns the unlocked flag, so true means the hat is owned.
     /// </summary>
-    public bool Locked
+    public bool Unlocked
     {
         get
         {
